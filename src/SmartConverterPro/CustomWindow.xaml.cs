@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace SmartConverterPro
+{
+    public partial class App : Application
+    {
+    }
+}
