@@ -59,6 +59,7 @@ namespace SmartConverterPro
             // Settings must be upgraded before any setting is read below, so that values carried
             // over from a previous install are the ones used.
             updateSettings();
+            initPosters();
             
             panelStart.Visibility = System.Windows.Visibility.Visible;
             listBox.Visibility = System.Windows.Visibility.Hidden;

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Net;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using SmartConvert;
 using SmartConverterCommon;
 
 namespace SmartConverterPro
@@ -50,6 +49,7 @@ namespace SmartConverterPro
         public override void movieTitleSearch(String title, int aYear)
         {
             searchTitle = title;
+            searchYear = aYear;
             if (!checkConfiguration())
                 return;
 

@@ -136,7 +136,22 @@ namespace SmartConverterPro
 
         public void AddExternalSubtitle(string subPath)
         {
+            convItem.AddSubtitleFile(subPath);
+        }
 
+        /// <summary>
+        /// Handled here, so the main window does not take the dropped files as new items.
+        /// </summary>
+        private void OnSubtitleDrop(object sender, DragEventArgs e)
+        {
+            if (e.Data.GetDataPresent(DataFormats.FileDrop))
+            {
+                foreach (string file in (string[])e.Data.GetData(DataFormats.FileDrop))
+                {
+                    AddExternalSubtitle(file);
+                }
+            }
+            e.Handled = true;
         }
 
         private void OnInternalSelectionChanged(object sender, SelectionChangedEventArgs e)

@@ -187,7 +187,7 @@ namespace SmartConverterPro
 			}
 
 			string tempLocalFileName = aSeriesID + "-" + posterIndex + "_d" + Path.GetExtension(relPath);
-			string fullTempLocalPath = cachePath + "\\" + localFileName;
+			string fullTempLocalPath = cachePath + "\\" + tempLocalFileName;
 
 			string url = "http://thetvdb.com/banners/" + relPath;
 
