@@ -36,17 +36,18 @@ namespace Daldebex.Common
         }
 
         /// <summary>
-        /// The trial starts at the first run: with no valid date stored, now is stored.
+        /// The trial starts at the first run: with no valid date stored, now is stored. A trial
+        /// whose start cannot be stored is over.
         /// </summary>
         public bool isExpired()
         {
             DateTime start = hiddenData.getHiddenDate();
             if (start == DateTime.MinValue)
             {
-                start = DateTime.Now;
-                hiddenData.setHiddenDate(start);
+                hiddenData.setHiddenDate(DateTime.Now);
+                start = hiddenData.getHiddenDate();
             }
-            return (DateTime.Now - start).TotalDays > DaldebexConstants.EXPIRY_DAYS;
+            return start == DateTime.MinValue || (DateTime.Now - start).TotalDays > DaldebexConstants.EXPIRY_DAYS;
         }
 
         public bool isRegistered()
