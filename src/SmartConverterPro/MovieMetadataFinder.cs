@@ -303,7 +303,7 @@ namespace SmartConverterPro
                     }
 
                     Dictionary<String, dynamic> pick = results[index];
-                    int id = pick[MetaDataKeys.METADATA_ID];
+                    int id = (int)pick[MetaDataKeys.METADATA_ID];
                     // In search-results mode the caller chooses the movie and continues through
                     // foundMovieSearch; the pick computed above is only followed when results are
                     // not presented.

@@ -1,0 +1,129 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using SmartConverterPro.Properties;
+using Xunit;
+
+namespace SmartConverterPro.Tests
+{
+    [Collection("Settings")]
+    public class FolderMonitorTests : IDisposable
+    {
+        private readonly FolderMonitor monitor = FolderMonitor.GlobalFolderMonitor;
+        private readonly string folders = Settings.Default.monitor_folders;
+        private readonly string handled = Settings.Default.monitor_handled;
+        private readonly string history = Settings.Default.monitor_history;
+        private readonly string root = Path.Combine(Path.GetTempPath(), "monitor-" + Guid.NewGuid().ToString("N"));
+        private readonly List<string> added = new List<string>();
+        private readonly List<FolderMonitoringEventArgs> events = new List<FolderMonitoringEventArgs>();
+        private readonly AutoResetEvent raised = new AutoResetEvent(false);
+
+        public FolderMonitorTests()
+        {
+            Directory.CreateDirectory(Path.Combine(root, "sub"));
+            monitor.FolderMonitoringAutoConvert += onConvert;
+        }
+
+        public void Dispose()
+        {
+            monitor.FolderMonitoringAutoConvert -= onConvert;
+            foreach (string id in added.Where(id => monitor.FolderList.Any(d => d["folderID"] == id)))
+            {
+                monitor.RemoveFolderWithID(id);
+            }
+            Settings.Default.monitor_folders = folders;
+            Settings.Default.monitor_handled = handled;
+            Settings.Default.monitor_history = history;
+            Settings.Default.Save();
+            Directory.Delete(root, true);
+        }
+
+        private void onConvert(object sender, FolderMonitoringEventArgs e)
+        {
+            lock (events)
+            {
+                events.Add(e);
+            }
+            raised.Set();
+        }
+
+        private string addFolder(bool convertExisting)
+        {
+            monitor.AddFolder(root, "/out", "IPAD", "30", convertExisting);
+            string id = monitor.FolderList.Last()["folderID"];
+            added.Add(id);
+            return id;
+        }
+
+        private string[] writeFiles()
+        {
+            string[] files = { Path.Combine(root, "a.mkv"), Path.Combine(root, "sub", "b.mp4"), Path.Combine(root, "notes.txt") };
+            foreach (string file in files)
+            {
+                File.WriteAllText(file, "x");
+            }
+            return files;
+        }
+
+        [Fact]
+        public void AddFolderConvertsTheAllowedFilesAlreadyThere()
+        {
+            string[] files = writeFiles();
+            string id = addFolder(true);
+            Assert.Equal(new[] { files[0], files[1] }, events.Select(e => e.File).OrderBy(f => f.Length));
+            Assert.All(events, e => Assert.Equal(id, e.FolderID));
+        }
+
+        [Fact]
+        public void AddFolderWithoutConvertingMarksThemProcessed()
+        {
+            string[] files = writeFiles();
+            string id = addFolder(false);
+            Assert.Empty(events);
+            Assert.True(monitor.IsFileProcessedInFolder(files[0], id));
+            Assert.True(monitor.IsFileProcessedInFolder(files[1], id));
+            Assert.False(monitor.IsFileProcessedInFolder(files[2], id));
+            Assert.Contains(files[1], Settings.Default.monitor_handled);
+        }
+
+        [Fact]
+        public void NewFileInWatchedFolderIsConverted()
+        {
+            string id = addFolder(false);
+            string file = Path.Combine(root, "sub", "new.mkv");
+            File.WriteAllText(file, "x");
+            Assert.True(raised.WaitOne(TimeSpan.FromSeconds(5)));
+            lock (events)
+            {
+                Assert.Equal(file, events[0].File);
+                Assert.Equal(id, events[0].FolderID);
+            }
+        }
+
+        [Fact]
+        public void FolderLookupsFindTheSavedRecord()
+        {
+            string id = addFolder(false);
+            Assert.Equal("IPAD", monitor.CodeForFolder(id));
+            Assert.Equal("/out", monitor.OutputLocationForFolder(id));
+            Assert.Equal("30", monitor.ThresholdForFolder(id));
+            Assert.Contains(root, Settings.Default.monitor_folders);
+            Assert.Equal("", monitor.CodeForFolder("no such id"));
+        }
+
+        [Fact]
+        public void RemovedFolderIsForgottenAndNoLongerWatched()
+        {
+            string[] files = writeFiles();
+            string id = addFolder(false);
+            monitor.RemoveFolderWithID(id);
+            Assert.DoesNotContain(monitor.FolderList, d => d["folderID"] == id);
+            Assert.DoesNotContain(root, Settings.Default.monitor_folders);
+            Assert.False(monitor.IsFileProcessedInFolder(files[0], id));
+            File.WriteAllText(Path.Combine(root, "later.mkv"), "x");
+            Assert.False(raised.WaitOne(TimeSpan.FromSeconds(2)));
+        }
+    }
+}

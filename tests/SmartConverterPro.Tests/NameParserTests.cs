@@ -1,0 +1,48 @@
+using System;
+using Xunit;
+
+namespace SmartConverterPro.Tests
+{
+    public class NameParserTests
+    {
+        [Fact]
+        public void SceneNameGivesShowSeasonAndEpisode()
+        {
+            NameParser parser = new NameParser("Show.Name.S02E05.720p.HDTV.x264.mkv");
+            Assert.True(parser.isTVSeries());
+            Assert.Equal("Show Name", parser.getVideoName());
+            Assert.Equal(2, parser.getSeason());
+            Assert.Equal(5, parser.getEpisode());
+            Assert.Null(parser.getAirDate());
+        }
+
+        [Fact]
+        public void DatedEpisodeGivesItsAirDate()
+        {
+            NameParser parser = new NameParser("The.Daily.Show.2012.06.05.HDTV.x264.mp4");
+            Assert.True(parser.isTVSeries());
+            Assert.Equal("The Daily Show", parser.getVideoName());
+            Assert.Equal(new DateTime(2012, 6, 5), parser.getAirDate());
+        }
+
+        [Fact]
+        public void FilmGivesItsYearAndNotTheCodecDigits()
+        {
+            // x264 and 1080p must not be read as an episode number or a year.
+            NameParser parser = new NameParser("The.Matrix.1999.1080p.BluRay.x264.mkv");
+            Assert.True(parser.isMovie());
+            Assert.Equal("The Matrix", parser.getVideoName());
+            Assert.Equal(1999, parser.getYear());
+            Assert.Equal(new DateTime(1999, 1, 1), parser.getAirDate());
+        }
+
+        [Fact]
+        public void HomeVideoKeepsTheWholeName()
+        {
+            NameParser parser = new NameParser("Kids_at_the-beach.mov");
+            Assert.Equal(NameParser.VideoType.HomeMovie, parser.getVideoType());
+            Assert.Equal("Kids at the beach", parser.getVideoName());
+            Assert.Null(parser.getAirDate());
+        }
+    }
+}

@@ -1,0 +1,59 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Xunit;
+
+namespace SmartConverterPro.Tests
+{
+    public class TVMetadataFinderTests
+    {
+        private const string search = "<Data><Series><seriesid>73</seriesid><language>en</language><SeriesName>Show Name</SeriesName>"
+            + "<Overview>A show.</Overview><FirstAired>2004-09-22</FirstAired></Series></Data>";
+        private const string series = "<Data><Series><id>73</id><SeriesName>Show Name</SeriesName><Genre>|Drama|</Genre></Series></Data>";
+        private const string episode = "<Data><Episode><id>901</id><EpisodeName>The Return</EpisodeName><SeasonNumber>2</SeasonNumber>"
+            + "<EpisodeNumber>5</EpisodeNumber><FirstAired>2005-10-19</FirstAired></Episode></Data>";
+        private const string banners = "<Banners><Banner><BannerPath>fanart/73-1.jpg</BannerPath><BannerType>fanart</BannerType></Banner></Banners>";
+
+        private static string answer(Uri uri)
+        {
+            string path = uri.AbsolutePath;
+            if (path.EndsWith("GetSeries.php"))
+                return search;
+            if (path.EndsWith("banners.xml"))
+                return banners;
+            return path.Contains("/default/") ? episode : series;
+        }
+
+        [Fact]
+        public void TitleSearchEndsWithTheEpisode()
+        {
+            TestCallback callback = new TestCallback();
+            using (LocalResponder responder = new LocalResponder(answer))
+            {
+                new TVMetadataFinder(Path.GetTempPath(), callback).tvTitleSearch("Show Name", 2, 5);
+                Dictionary<string, object> meta = callback.Wait();
+                Assert.False(meta.ContainsKey(MetaDataKeys.METADATA_ERROR));
+                Assert.Equal("Show Name", meta[MetaDataKeys.SERIES_NAME]);
+                Assert.Equal("The Return", meta[MetaDataKeys.EPISODE_NAME]);
+                Assert.Equal(2, meta[MetaDataKeys.SEASON_NUMBER]);
+                Assert.Equal(5, meta[MetaDataKeys.EPISODE_NUMBER]);
+                Assert.Equal(new DateTime(2005, 10, 19), meta[MetaDataKeys.RELEASE_DATE]);
+                Assert.Empty((List<string>)meta[MetaDataKeys.POSTERS]);
+                Assert.Contains("/series/73/default/2/5/", responder.Paths[2]);
+            }
+        }
+
+        [Fact]
+        public void ServerErrorEndsWithMetadataError()
+        {
+            TestCallback callback = new TestCallback();
+            using (new LocalResponder(uri => uri.AbsolutePath.Contains("/default/") ? null : answer(uri)))
+            {
+                new TVMetadataFinder(Path.GetTempPath(), callback).tvTitleSearch("Show Name", 2, 5);
+                Dictionary<string, object> meta = callback.Wait();
+                Assert.Contains("500", (string)meta[MetaDataKeys.METADATA_ERROR]);
+                Assert.False(callback.SearchResults);
+            }
+        }
+    }
+}
