@@ -548,26 +548,30 @@ namespace SmartConverterPro
         public void AddCustomArtwork(string file)
         {
             Dictionary<string, object> meta = metaManager.MetaData;
-            if (!metaManager.isTVSeries() || !meta.ContainsKey(MetaDataKeys.SERIES_ID))
+            string seriesID = artworkSeries();
+            if (seriesID == null)
             {
                 meta[MetaDataKeys.LOCAL_POSTER] = file;
                 meta[MetaDataKeys.POSTER_INDEX] = "-1";
                 metadataReceived();
                 return;
             }
-            string seriesID = meta[MetaDataKeys.SERIES_ID].ToString();
             deleteCustomArtwork(seriesID);
             File.Copy(file, Path.Combine(metaManager.MetadataCachePath, seriesID + "-custom" + Path.GetExtension(file)));
             metaManager.MetadataFinder.downloadPoster(-1);
             notifyPosters(seriesID);
         }
 
+        /// <summary>
+        /// Back to the first looked-up poster, or to none.
+        /// </summary>
         public void RemoveCustomArtwork()
         {
             Dictionary<string, object> meta = metaManager.MetaData;
-            if (metaManager.isTVSeries() && meta.ContainsKey(MetaDataKeys.SERIES_ID))
+            string seriesID = artworkSeries();
+            if (seriesID != null)
             {
-                deleteCustomArtwork(meta[MetaDataKeys.SERIES_ID].ToString());
+                deleteCustomArtwork(seriesID);
             }
             List<string> posters = meta.ContainsKey(MetaDataKeys.POSTERS) ? meta[MetaDataKeys.POSTERS] as List<string> : null;
             if (posters != null && posters.Count > 0)
@@ -580,10 +584,19 @@ namespace SmartConverterPro
                 meta.Remove(MetaDataKeys.POSTER_INDEX);
                 metadataReceived();
             }
-            if (metaManager.isTVSeries() && meta.ContainsKey(MetaDataKeys.SERIES_ID))
+            if (seriesID != null)
             {
-                notifyPosters(meta[MetaDataKeys.SERIES_ID].ToString());
+                notifyPosters(seriesID);
             }
+        }
+
+        /// <summary>
+        /// The series whose episodes share custom artwork, or null when this item is not one.
+        /// </summary>
+        private string artworkSeries()
+        {
+            Dictionary<string, object> meta = metaManager.MetaData;
+            return metaManager.isTVSeries() && meta.ContainsKey(MetaDataKeys.SERIES_ID) ? meta[MetaDataKeys.SERIES_ID].ToString() : null;
         }
 
         private void deleteCustomArtwork(string seriesID)
