@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Resources;
 using System.Text;
 using Daldebex.Common;
@@ -105,11 +104,7 @@ namespace SmartConverterPro.Tests
         [Fact]
         public void UnreachableServiceGivesTheResourceText()
         {
-            TcpListener closed = new TcpListener(IPAddress.Loopback, 0);
-            closed.Start();
-            int port = ((IPEndPoint)closed.LocalEndpoint).Port;
-            closed.Stop();
-            WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", port);
+            WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", LocalResponder.ClosedPort());
             WebServiceUtil ws = new WebServiceUtil();
             string answer = ws.activate(reg.activationProductId(), "KEY-1234", reg.activationDetails());
             Assert.True(ws.getErrorContactingServer());

@@ -66,6 +66,18 @@ namespace SmartConverterPro.Tests
             }
         }
 
+        /// <summary>
+        /// A local port nothing listens on.
+        /// </summary>
+        public static int ClosedPort()
+        {
+            TcpListener closed = new TcpListener(IPAddress.Loopback, 0);
+            closed.Start();
+            int port = ((IPEndPoint)closed.LocalEndpoint).Port;
+            closed.Stop();
+            return port;
+        }
+
         public void Dispose()
         {
             WebRequest.DefaultWebProxy = proxy;

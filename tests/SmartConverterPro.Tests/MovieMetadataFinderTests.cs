@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using Xunit;
 
 namespace SmartConverterPro.Tests
@@ -86,12 +85,8 @@ namespace SmartConverterPro.Tests
         [Fact]
         public void RefusedConnectionEndsWithMetadataError()
         {
-            TcpListener closed = new TcpListener(IPAddress.Loopback, 0);
-            closed.Start();
-            int port = ((IPEndPoint)closed.LocalEndpoint).Port;
-            closed.Stop();
             IWebProxy proxy = WebRequest.DefaultWebProxy;
-            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + port);
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + LocalResponder.ClosedPort());
             try
             {
                 TestCallback callback = new TestCallback();
