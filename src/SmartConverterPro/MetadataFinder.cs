@@ -139,9 +139,7 @@ namespace SmartConverterPro
                     // Example: "123_d.jpg" becomes "123.jpg" in the same folder.
                     string xt = t.Remove(t.Length - 2) + Path.GetExtension(downloadPath);
                     string nPath = Path.Combine(Path.GetDirectoryName(downloadPath), xt);
-                    // File.Copy without overwrite throws if the target already exists, so a poster
-                    // already cached under the final name makes this handler throw.
-                    System.IO.File.Copy(downloadPath, nPath);
+                    System.IO.File.Copy(downloadPath, nPath, true);
                     System.IO.File.Delete(downloadPath);
                     metaData[MetaDataKeys.LOCAL_POSTER] = nPath;
                     // Callers get metadataReceived first, then the poster notification, so the

@@ -234,10 +234,8 @@ namespace SmartConverterPro
             else
                 return "";
 
-            // The type is checked through the parser or the stored type, because search results
-            // can change the stored type.
-            if (parser.isTVSeries() ||
-                metaData[MetaDataKeys.METADATA_TYPE].Equals(
+            // The stored type decides, because the type box and search results can change it.
+            if (metaData[MetaDataKeys.METADATA_TYPE].Equals(
                     MetaDataKeys.MEDIA_TVSHOW))
             {
                 int season = 0;
@@ -264,8 +262,7 @@ namespace SmartConverterPro
                 title = title + " " + sString + " " + eString;
             }
 
-            if (parser.isMovie() ||
-                metaData[MetaDataKeys.METADATA_TYPE].Equals(
+            if (metaData[MetaDataKeys.METADATA_TYPE].Equals(
                     MetaDataKeys.MEDIA_MOVIE))
             {
                 if (metaData.ContainsKey(MetaDataKeys.RELEASE_DATE))

@@ -295,12 +295,12 @@ namespace SmartConverterPro
 
         private bool isYear(String element)
         {
-            // Only exactly four digits in 1900 to 2020 count as a year.
+            // Only exactly four digits from 1900 to the current year count as a year.
             if (Regex.IsMatch(element, @"\d{4}") && element.Length == 4)
             {
                 int posYear = int.Parse(element);
 
-                if (posYear >= 1900 && posYear <= 2020)
+                if (posYear >= 1900 && posYear <= DateTime.Now.Year)
                 {
                    return true;
                 }

@@ -138,9 +138,9 @@ namespace SmartConverterPro
 
             RadioButton rb = sender as RadioButton;
 
-            // Each time the list is shown the "Current" entry is checked, which raises
-            // OnResolutionChecked and resets the selection to the current resolution.
-            if (rb != null && rb.Content.ToString().StartsWith("Current"))
+            // Each time the list is shown the entry of the current selection is checked, the
+            // "Current" entry while there is none.
+            if (rb != null && rb.Content.ToString().StartsWith(String.IsNullOrEmpty(selection) ? "Current" : selection))
                 rb.IsChecked = true;
 
         }

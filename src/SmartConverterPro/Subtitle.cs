@@ -45,16 +45,15 @@ namespace SmartConverterPro
 
         /// <summary>
         /// Replaces Entries with what is read from filePath and returns true only when at least one
-        /// entry was read. The extension check is case-sensitive, so anything other than exactly
-        /// ".srt" is first converted to a temporary SRT in the working directory. That file is
-        /// deleted after reading.
+        /// entry was read. Anything other than ".srt" (in any case) is first converted to a
+        /// temporary SRT in the working directory. That file is deleted after reading.
         /// </summary>
         public bool ParseFile(string filePath)
         {
             Entries = new List<SubtitleEntry>();
             string tempFile = null;
             //Convert this subtitle to SRT if it needs it
-            if (!Path.GetExtension(filePath).Equals(".srt"))
+            if (!Path.GetExtension(filePath).Equals(".srt", StringComparison.OrdinalIgnoreCase))
             {
                 ShedConverterLib.ConverterInterface converter = new ShedConverterLib.ConverterInterface(this);
                 tempFile = workingDirectory + Path.DirectorySeparatorChar + Path.GetFileNameWithoutExtension(filePath) + "-testConvert.srt";

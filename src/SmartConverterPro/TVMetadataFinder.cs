@@ -392,16 +392,13 @@ namespace SmartConverterPro
                             thisShowMatch++;
                         }
 
-                        // A candidate replaces the current pick only if it scores higher than the
-                        // pick so far and also has a release date later than any seen. A show with
-                        // no parsed air date can never win. Example: scores 2 (2005), 3 (1998), 4
-                        // (2010) pick index 0, skip index 1 because 1998 is earlier, then pick
-                        // index 2.
-                        if (thisShowMatch > matchingQualities && thisShowInfo.ContainsKey(MetaDataKeys.RELEASE_DATE))
+                        // The highest score wins; between equal scores the later release date
+                        // wins. A show with no parsed air date can never win.
+                        if (thisShowMatch >= matchingQualities && thisShowMatch > 0 && thisShowInfo.ContainsKey(MetaDataKeys.RELEASE_DATE))
 						{
                             if(thisShowInfo[MetaDataKeys.RELEASE_DATE] != null) {
                                 DateTime tempDate = (DateTime)thisShowInfo[MetaDataKeys.RELEASE_DATE];
-                                if (tempDate > latestDate)
+                                if (thisShowMatch > matchingQualities || tempDate > latestDate)
                                 {
                                     latestDate = tempDate;
                                     closestMatchIndex = i;

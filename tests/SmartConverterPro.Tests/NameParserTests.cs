@@ -29,11 +29,11 @@ namespace SmartConverterPro.Tests
         public void FilmGivesItsYearAndNotTheCodecDigits()
         {
             // x264 and 1080p must not be read as an episode number or a year.
-            NameParser parser = new NameParser("The.Matrix.1999.1080p.BluRay.x264.mkv");
+            NameParser parser = new NameParser("Dune.Part.Two.2024.1080p.WEBRip.x264.mkv");
             Assert.True(parser.isMovie());
-            Assert.Equal("The Matrix", parser.getVideoName());
-            Assert.Equal(1999, parser.getYear());
-            Assert.Equal(new DateTime(1999, 1, 1), parser.getAirDate());
+            Assert.Equal("Dune Part Two", parser.getVideoName());
+            Assert.Equal(2024, parser.getYear());
+            Assert.Equal(new DateTime(2024, 1, 1), parser.getAirDate());
         }
 
         [Fact]

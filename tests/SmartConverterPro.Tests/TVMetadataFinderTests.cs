@@ -44,6 +44,20 @@ namespace SmartConverterPro.Tests
         }
 
         [Fact]
+        public void ExactNameBeatsANewerLowerScoringSeries()
+        {
+            string shows = "<Data><Series><seriesid>74</seriesid><language>en</language><SeriesName>Show Name (US)</SeriesName>"
+                + "<Overview>A remake.</Overview><FirstAired>2011-01-09</FirstAired></Series>" + search.Substring(6);
+            TestCallback callback = new TestCallback();
+            using (LocalResponder responder = new LocalResponder(uri => uri.AbsolutePath.EndsWith("GetSeries.php") ? shows : answer(uri)))
+            {
+                new TVMetadataFinder(Path.GetTempPath(), callback).tvTitleSearch("Show Name", 2, 5);
+                callback.Wait();
+                Assert.Contains("/series/73/", responder.Paths[1]);
+            }
+        }
+
+        [Fact]
         public void ServerErrorEndsWithMetadataError()
         {
             TestCallback callback = new TestCallback();
