@@ -58,9 +58,8 @@ namespace SmartConverterPro {
             if (String.IsNullOrEmpty(ext))
                 return false;
 
-            // The input is lowercased to match the stored entries. ToLower uses the current
-            // culture.
-            return typesList.Contains(ext.ToLower());
+            // The input is lowercased with the invariant culture to match the stored entries.
+            return typesList.Contains(ext.ToLowerInvariant());
         }
     }
 }

@@ -337,9 +337,7 @@ namespace SmartConverterPro
 
                 foreach (string fullPathFile in dirfiles)
                 {
-                    // Extension match is exact string comparison against AllowedFiles.FileTypes,
-                    // so case matters.
-                    if ( (!filelist.Contains(fullPathFile)) && (AllowedFiles.FileTypes.Contains(Path.GetExtension(fullPathFile))) )
+                    if ( (!filelist.Contains(fullPathFile)) && (AllowedFiles.CheckExtension(Path.GetExtension(fullPathFile))) )
                     {
                         System.Console.WriteLine(fullPathFile + " is NOT in handled list *******************************<<<<<<<<<<<<<<<<<<<<<<");
 
@@ -472,7 +470,7 @@ namespace SmartConverterPro
             System.Console.WriteLine("sender: " + sender);
 
             // ignore any files we don't need to watch out for.
-            if ( !( AllowedFiles.FileTypes.Contains( Path.GetExtension(e.FullPath) ) ) ) { System.Console.WriteLine("File not on allowed list so lets ignore it."); return; }
+            if ( !( AllowedFiles.CheckExtension( Path.GetExtension(e.FullPath) ) ) ) { System.Console.WriteLine("File not on allowed list so lets ignore it."); return; }
 
             // shouldn't happen, but what the heck. check for a file in existance.
             if ( !( File.Exists(e.FullPath) ) ) { System.Console.WriteLine("File is no longer there!"); return; }
@@ -522,17 +520,15 @@ namespace SmartConverterPro
             System.Console.WriteLine("sender: " + sender);
             System.Console.WriteLine("fullpath: " + e.FullPath);
 
-            // Runs before the extension check and throws if the path was deleted or renamed since
-            // the event.
+            // ignore any files we don't need to watch out for.
+            if ( !( AllowedFiles.CheckExtension( Path.GetExtension(e.FullPath) ) ) ) { System.Console.WriteLine("File not on allowed list so lets ignore it."); return; }
+
             FileAttributes attr = File.GetAttributes(e.FullPath);
             if ( (attr & System.IO.FileAttributes.Directory) == System.IO.FileAttributes.Directory)
             {
                 System.Console.WriteLine("Event comes from directory");
                 return;
             }
-
-            // ignore any files we don't need to watch out for.
-            if ( !( AllowedFiles.FileTypes.Contains( Path.GetExtension(e.FullPath) ) ) ) { System.Console.WriteLine("File not on allowed list so lets ignore it."); return; }
 
 
             // can't process a file that's already been written
@@ -565,9 +561,8 @@ namespace SmartConverterPro
             FileStream stream = null; 
             try 
             { 
-                // Opens read/write, so a read-only file or folder also counts as locked and is
-                // never converted by the watcher.
-                stream = new FileStream(path, FileMode.Open); 
+                // Opens for reading, shared with nobody, so a file still being written counts as locked.
+                stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.None); 
             } 
             catch (Exception) 
             {

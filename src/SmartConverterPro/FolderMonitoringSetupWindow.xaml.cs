@@ -133,11 +133,11 @@ namespace SmartConverterPro
         }
 
         /// <summary>
-        /// Nothing here checks that both folders were chosen or what the threshold holds; empty
-        /// text goes to AddFolder as is.
+        /// Does nothing until both folders are chosen; the threshold text goes to AddFolder as is.
         /// </summary>
         private void AddFolderButton_Click(object sender, RoutedEventArgs e)
         {
+            if (String.IsNullOrEmpty(MonitorTextBox.Text) || String.IsNullOrEmpty(DestinationTextBox.Text)) { return; }
             // get conversion type code
             string conversion = ConverterInterface.destinationAt(conversionComboBox.SelectedIndex);
 
@@ -169,16 +169,14 @@ namespace SmartConverterPro
 
 
         /// <summary>
-        /// True only if the path is not the system root, not inside Windows or System, and not
+        /// True only if the path is not a drive root, not inside Windows or System, and not
         /// equal to or under a folder already in the list.
         /// </summary>
         private bool folderIsValid(string folderPath)
         {
             string windows_folder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Windows);
             string system_folder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.System);
-            // The root is taken from the Windows folder's drive, so roots of other drives are not
-            // caught by this check.
-            string root_folder = System.IO.Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.Windows));
+            string root_folder = System.IO.Path.GetPathRoot(folderPath);
 
             if ( root_folder.Equals(folderPath)) { return false; }
             if ( windows_folder.Equals(folderPath) || folderIsSubfolder(windows_folder, folderPath) ) { return false; }
@@ -194,13 +192,12 @@ namespace SmartConverterPro
         }
 
         /// <summary>
-        /// Prefix test on the raw strings, e.g. base C:\Videos with test C:\Videos\New: the
-        /// directory name C:\Videos is 9 characters, not less than the base's 9, so it counts as a
-        /// subfolder.
+        /// Compares whole folder names, e.g. C:\Videos\New is a subfolder of C:\Videos but
+        /// C:\Videos New is not.
         /// </summary>
         private bool folderIsSubfolder(string basePath, string testPath)
         {
-            if ( testPath.StartsWith(basePath) )
+            if ( testPath.StartsWith(basePath + System.IO.Path.DirectorySeparatorChar) )
             {
                 // if they are exactly the same it's not a subfolder
                 if ( testPath.Equals(basePath)) { return false; }

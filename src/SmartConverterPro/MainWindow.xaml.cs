@@ -281,6 +281,8 @@ namespace SmartConverterPro
         /// </summary>
         void openFile(string path, string folderId)
         {
+            // A file already pending or queued for automatic conversion is not queued again.
+            if ((autoPendingConversionItems != null && autoPendingConversionItems.Any(c => c.FullFileName == path)) || autoConversionItems.Any(c => c.FullFileName == path)) { return; }
             string destination = monitor.OutputLocationForFolder(folderId);
             string code = monitor.CodeForFolder(folderId);
             string threshold = monitor.ThresholdForFolder(folderId);
@@ -675,48 +677,11 @@ namespace SmartConverterPro
             AutoView.Visibility = Visibility.Hidden;
             monitor.MakeANoteInTheLog(item);
 
-            // While a manual batch is running, this uses the same list-box logic as
-            // onConversionCompleted. Automatic items are not in the list box, so i reaches Count
-            // and the batch is ended here. No further automatic item is started from this branch;
-            // the timer picks it up once IsAutoProccessing is false.
-            if (bProcessing)
+            // A manual batch is left alone; the next queued automatic item starts straight away
+            // instead of waiting for the next timer tick.
+            if (autoConversionItems.Count > 0)
             {
-                int i = 0;
-                for (i = 0; i < listBox.Items.Count; i++)
-                {
-                    if (item == listBox.Items[i])
-                    {
-                        break;
-                    }
-                }
-
-                if (i >= (listBox.Items.Count - 1))
-                {
-                    setProcessing(false);
-                    if (Properties.Settings.Default.sound_alert == 0)
-                    {
-                        soundAlert();
-                    }
-                    return;
-                }
-                if (!bCancelAll)
-                {
-                    startConversion((ConversionItem)listBox.Items[i + 1]); // probably not needed!
-                    return;
-                }
-                else
-                {
-                    setProcessing(false);
-                }
-            }
-            else
-            {
-                // With no manual batch running, the next queued automatic item starts straight
-                // away instead of waiting for the next timer tick.
-                if (autoConversionItems.Count > 0)
-                {
-                    startAutoConversion(autoConversionItems[0]); 
-                }
+                startAutoConversion(autoConversionItems[0]);
             }
 
         }

@@ -79,8 +79,6 @@ namespace SmartConverterPro
             dtsComboBox.SelectedIndex = Settings.Default.dts_selection;
 
             string selectedLanguageName = Settings.Default.metadataLanguage;
-            // Clearing first keeps repeated calls from onChangeAutoLocation from duplicating the
-            // entries.
             languageComboBox.Items.Clear();
             foreach (string name in ll.AllNames)
             {
@@ -202,9 +200,8 @@ namespace SmartConverterPro
         /* Disables options if checkboxes are selected and folders don't exist. */
         private void autoAdd_Checked(object sender, RoutedEventArgs e)
         {
-            // This tests only the default My Music folder, not autoLocation, so checking the box
-            // is undone and the box disabled even when a custom folder was picked.
-            if (!(Directory.Exists(System.Environment.GetFolderPath(Environment.SpecialFolder.MyMusic) +
+            // Tests the folder chosen with Change... when there is one, else the default My Music folder.
+            if (!(Directory.Exists(!string.IsNullOrEmpty(Settings.Default.autoLocation) ? Settings.Default.autoLocation : System.Environment.GetFolderPath(Environment.SpecialFolder.MyMusic) +
                 @"\iTunes\iTunes Media\Automatically Add To iTunes")))
             {
                 autoAdd.IsChecked = false;
@@ -233,9 +230,9 @@ namespace SmartConverterPro
             {
                 Settings.Default.autoLocation = fbd.SelectedPath;
                 Settings.Default.Save();
-                // Reloading refreshes the label, but it also resets every control from stored
-                // settings, so unsaved edits made in this dialog are lost.
-                loadSettings();
+                // Only the label and the checkbox change, so unsaved edits made in this dialog are kept.
+                autoLocationLabel.Content = Settings.Default.autoLocation;
+                autoAdd.IsEnabled = true;
             }
         }
 

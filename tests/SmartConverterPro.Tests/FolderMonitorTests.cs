@@ -59,7 +59,7 @@ namespace SmartConverterPro.Tests
 
         private string[] writeFiles()
         {
-            string[] files = { Path.Combine(root, "a.mkv"), Path.Combine(root, "sub", "b.mp4"), Path.Combine(root, "notes.txt") };
+            string[] files = { Path.Combine(root, "a.MKV"), Path.Combine(root, "sub", "b.mp4"), Path.Combine(root, "notes.txt") };
             foreach (string file in files)
             {
                 File.WriteAllText(file, "x");
