@@ -42,6 +42,8 @@ namespace SmartConverterPro
         private bool cancelled;
         private ConversionDestination destination;
         private HashSet<int> skipAudio = new HashSet<int>();
+        private HashSet<Tuple<int, int>> skipSubtitles = new HashSet<Tuple<int, int>>();
+        private Dictionary<int, string> subtitleLanguages = new Dictionary<int, string>();  // source track -> language name chosen in the panel; "Unknown" has no code
         private Size forceResolution = new Size(0, 0);
         private Dictionary<int, Subtitle> extraSubtitles = new Dictionary<int, Subtitle>();
         private string thumbnailFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".png");
@@ -146,6 +148,7 @@ namespace SmartConverterPro
         public void startConversion()
         {
             panel.panelTracks.updateConversion();
+            panel.panelSubtitles.updateConversion();
             ConversionOptions options = new ConversionOptions();
             options.SkipAudio.AddRange(skipAudio);
             options.Width = (int)forceResolution.Width;
@@ -156,7 +159,11 @@ namespace SmartConverterPro
             {
                 for (int i = 0; i < converter.subtitleCount(f); i++)
                 {
+                    if (skipSubtitles.Contains(Tuple.Create(f, i)))
+                        continue;
                     string code = f == 0 ? converter.subtitleLanguage(f, i) : languages.FindCode(extraSubtitles[f].Language);
+                    if (f == 0 && subtitleLanguages.ContainsKey(i))
+                        code = languages.FindCode(subtitleLanguages[i]);
                     options.Subtitles.Add(Tuple.Create(f, i, code));
                 }
             }
@@ -172,10 +179,11 @@ namespace SmartConverterPro
             {
                 addMetadata(options);
             }
-            // The demo converts only the first half of each file.
+            // The demo converts only the first half of each file, and the first 30 seconds of one whose
+            // length is unknown (a limit of 0 would convert it whole).
             if (!Registration.getInstance().isRegistered())
             {
-                options.DurationLimit = MovieDuration / 2;
+                options.DurationLimit = MovieDuration > 0 ? MovieDuration / 2 : 30;
             }
 
             FinalFile = outputFile();
@@ -191,7 +199,7 @@ namespace SmartConverterPro
         {
             Dictionary<string, object> meta = metaManager.MetaData;
             string[,] tags = {
-                { "title", MetaDataKeys.TITLE }, { "show", MetaDataKeys.SERIES_NAME },
+                { "title", metaManager.isTVSeries() ? MetaDataKeys.EPISODE_NAME : MetaDataKeys.TITLE }, { "show", MetaDataKeys.SERIES_NAME },
                 { "season_number", MetaDataKeys.SEASON_NUMBER }, { "episode_sort", MetaDataKeys.EPISODE_NUMBER },
                 { "episode_id", MetaDataKeys.EPISODE_NAME }, { "description", MetaDataKeys.OVERVIEW } };
             for (int i = 0; i < tags.GetLength(0); i++)
@@ -258,6 +266,8 @@ namespace SmartConverterPro
             progressTimer.Stop();
             if (error != null || cancelled)
             {
+                if (File.Exists(FinalFile))
+                    File.Delete(FinalFile);
                 completed(cancelled ? null : error);
                 return;
             }
@@ -441,7 +451,18 @@ namespace SmartConverterPro
 
         public void SetSubtitleLanguage(string language, TrackIndex index)
         {
-            extraSubtitles[index.File].Language = language;
+            if (index.File == 0)
+                subtitleLanguages[index.Track] = language;
+            else
+                extraSubtitles[index.File].Language = language;
+        }
+
+        public void SetSkipSubtitle(TrackIndex index, bool skip)
+        {
+            if (skip)
+                skipSubtitles.Add(Tuple.Create(index.File, index.Track));
+            else
+                skipSubtitles.Remove(Tuple.Create(index.File, index.Track));
         }
 
         /// <summary>
@@ -534,7 +555,7 @@ namespace SmartConverterPro
         {
             Dictionary<string, object> meta = metaManager.MetaData;
             string index;
-            if (metaManager.isTVSeries() && meta.ContainsKey(MetaDataKeys.POSTERS) && seriesID.Equals(Convert.ToString(meta[MetaDataKeys.SERIES_ID]))
+            if (meta.ContainsKey(MetaDataKeys.POSTERS) && seriesID.Equals(artworkSeries())
                 && AppResources.getDefaultPosters().TryGetValue("tv_" + seriesID, out index))
             {
                 metaManager.MetadataFinder.downloadPoster(int.Parse(index));

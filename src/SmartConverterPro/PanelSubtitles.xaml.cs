@@ -134,6 +134,23 @@ namespace SmartConverterPro
 
         }
 
+        /// <summary>
+        /// Hands the ticks and the internal tracks' languages to the item before it converts; a
+        /// panel never opened has no rows and changes nothing.
+        /// </summary>
+        public void updateConversion()
+        {
+            for (int i = 0; i < internalSubTrackList.Count; i++)
+            {
+                convItem.SetSkipSubtitle(TrackIndex.Make(0, i), !(bool)internalSubTrackList[i]["checked"]);
+                convItem.SetSubtitleLanguage((string)internalSubTrackList[i]["selection"], TrackIndex.Make(0, i));
+            }
+            foreach (var track in externalSubTrackList)
+            {
+                convItem.SetSkipSubtitle((TrackIndex)track["index"], !(bool)track["checked"]);
+            }
+        }
+
         public void AddExternalSubtitle(string subPath)
         {
             convItem.AddSubtitleFile(subPath);
