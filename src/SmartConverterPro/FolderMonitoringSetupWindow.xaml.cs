@@ -197,15 +197,7 @@ namespace SmartConverterPro
         /// </summary>
         private bool folderIsSubfolder(string basePath, string testPath)
         {
-            if ( testPath.StartsWith(basePath + System.IO.Path.DirectorySeparatorChar) )
-            {
-                // if they are exactly the same it's not a subfolder
-                if ( testPath.Equals(basePath)) { return false; }
-
-                // if the directory is longer than the base path, it's a subfolder
-                if ( System.IO.Path.GetDirectoryName(testPath).Count() >= basePath.Count() ) { return true; }
-            }
-            return false;
+            return testPath.StartsWith(basePath + System.IO.Path.DirectorySeparatorChar);
         }
 
         private void EnableCheckBox_Checked(object sender, RoutedEventArgs e)
