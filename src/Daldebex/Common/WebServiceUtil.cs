@@ -26,25 +26,25 @@ namespace Daldebex.Common
 
         public string activate(int productId, string key, string[] details)
         {
-            try
-            {
-                ActivationClient client = new ActivationClient(new BasicHttpBinding(), new EndpointAddress(DaldebexConstants.fixServiceUrl(ACTIVATION_URL)));
-                string ret = client.activate(productId, key, details);
-                client.Close();
-                return ret;
-            }
-            catch (Exception e) when (e is CommunicationException || e is WebException || e is TimeoutException)
-            {
-                return unableToContact(e);
-            }
+            ActivationClient client = new ActivationClient(new BasicHttpBinding(), new EndpointAddress(DaldebexConstants.fixServiceUrl(ACTIVATION_URL)));
+            return call(client, () => client.activate(productId, key, details));
         }
 
         public string deactivate(int productId, string email, string[] details)
         {
+            DeactivationClient client = new DeactivationClient(new BasicHttpBinding(), new EndpointAddress(DaldebexConstants.fixServiceUrl(DEACTIVATION_URL)));
+            return call(client, () => client.deactivate(productId, email, details));
+        }
+
+        /// <summary>
+        /// Makes the request and closes the client; a server that cannot be reached gives
+        /// unableToContact's text.
+        /// </summary>
+        private string call(ICommunicationObject client, Func<string> request)
+        {
             try
             {
-                DeactivationClient client = new DeactivationClient(new BasicHttpBinding(), new EndpointAddress(DaldebexConstants.fixServiceUrl(DEACTIVATION_URL)));
-                string ret = client.deactivate(productId, email, details);
+                string ret = request();
                 client.Close();
                 return ret;
             }
