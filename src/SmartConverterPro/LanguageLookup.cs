@@ -13,8 +13,22 @@ namespace SmartConverterPro
         private static List<CultureInfo> cultures = CultureInfo.GetCultures(CultureTypes.NeutralCultures)
             .Where(c => !String.IsNullOrEmpty(c.Name)).ToList();
 
+        /// <summary>
+        /// ISO 639-2 bibliographic codes (as in most Matroska files) and their terminology twins, the codes .NET knows.
+        /// </summary>
+        private static Dictionary<string, string> bibliographicCodes = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
+        {
+            { "alb", "sqi" }, { "arm", "hye" }, { "baq", "eus" }, { "bur", "mya" }, { "chi", "zho" },
+            { "cze", "ces" }, { "dut", "nld" }, { "fre", "fra" }, { "geo", "kat" }, { "ger", "deu" },
+            { "gre", "ell" }, { "ice", "isl" }, { "mac", "mkd" }, { "mao", "mri" }, { "may", "msa" },
+            { "per", "fas" }, { "rum", "ron" }, { "slo", "slk" }, { "tib", "bod" }, { "wel", "cym" }
+        };
+
         private CultureInfo cultureForCode(string code)
         {
+            string terminologyCode;
+            if (code != null && bibliographicCodes.TryGetValue(code, out terminologyCode))
+                code = terminologyCode;
             return cultures.FirstOrDefault(c => c.ThreeLetterISOLanguageName.Equals(code, StringComparison.OrdinalIgnoreCase));
         }
 

@@ -315,9 +315,9 @@ namespace SmartConverterPro
 
         private void Artwork_MouseLeave(object sender, System.Windows.Input.MouseEventArgs e)
         {
-            // MouseLeave also fires when the pointer moves onto the add or remove buttons layered
-            // over the image. The buttons are hidden only when the pointer has really left the
-            // image bounds, so they stay clickable.
+            // This handler sits on the poster's Grid, which also holds the add and remove buttons, so
+            // moving onto them does not leave it. The buttons are hidden only when the pointer is
+            // outside the image bounds as well.
             if (!VisualTreeHelper.GetDescendantBounds(poster).Contains(e.GetPosition(poster)))
             {
                 customRemoveButton.Visibility = Visibility.Hidden;

@@ -9,6 +9,7 @@ namespace SmartConverterPro.Tests
         {
             LanguageLookup lookup = new LanguageLookup();
             Assert.Equal("German", lookup.FindName("deu"));
+            Assert.Equal("German", lookup.FindName("ger"));
             Assert.Equal("deu", lookup.FindCode("German"));
         }
 
