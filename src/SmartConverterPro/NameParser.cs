@@ -75,6 +75,7 @@ namespace SmartConverterPro
             // Home movie is the default; every later branch either replaces it or keeps it and
             // builds the name from the whole file name.
             type = VideoType.HomeMovie;
+            season = episode = year = month = day = 0;
             bool matched = false;
 
             fileName = Path.GetFileNameWithoutExtension(file); ;
@@ -527,15 +528,17 @@ namespace SmartConverterPro
             }
 
             //four digits as season and episode  'show 1505'
-            if (Regex.IsMatch(fileName, @"\d{4}"))
+            if (Regex.IsMatch(fileName, @"\b\d{4}\b"))
             {
-                Match reg = Regex.Match(fileName, @"\d{4}");
+                Match reg = Regex.Match(fileName, @"\b\d{4}\b");
 
                 int value;
                 if (int.TryParse(reg.Value, out value))
                 {
-                    // Four digits up to 1924 are read as season and episode, e.g. "1505" gives
-                    // season 15, episode 5; higher values are left for the movie year check.
+                    // Four digits standing alone up to 1924 are read as season and episode, e.g.
+                    // "1505" gives season 15, episode 5; higher values are left for the movie year
+                    // check, and digits joined to letters or an underscore ("IMG_1234", "1080p") are
+                    // not read at all.
                     if (value <= 1924)
                     {
                         season = value / 100;
@@ -627,9 +630,9 @@ namespace SmartConverterPro
         {
             if (isTVSeries())
             {
-                // Series return a date only when year, month and day were all found; other types
-                // return 1 January of the year, and null when no year is set.
-                if (year > 0 && month > 0 && day > 0)
+                // Series return a date only when year, month and day were all found and make a
+                // real date; other types return 1 January of the year, and null when no year is set.
+                if (year > 0 && month > 0 && day > 0 && day <= DateTime.DaysInMonth(year, month))
                     return new DateTime(year, month, day);
             } else if (year > 0)
             {

@@ -282,9 +282,9 @@ namespace SmartConverterPro
             {
                 return subText;
             }
-            // Removes short tags such as "<i>" and "</b>": a '<' or '/', one character other than
-            // '-', then letters and '>'.
-            string result = Regex.Replace(subText, @"[</][^-][a-z]*[>]", "", RegexOptions.IgnoreCase);
+            // Removes tags such as "<i>", "</b>" and "<font color=...>": a '<' or '/', one character
+            // other than '-', then letters, any attributes after a space, and '>'.
+            string result = Regex.Replace(subText, @"[</][^-][a-z]*(\s[^<>]*)?[>]", "", RegexOptions.IgnoreCase);
             
             return result;
         }

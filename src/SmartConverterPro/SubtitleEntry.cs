@@ -22,12 +22,12 @@ namespace SmartConverterPro
         }
 
         /// <summary>
-        /// Adds the offset before splitting, so 954429 with offset 1500 gives "00:15:55,929". Hours
-        /// are zero-padded to at least two digits.
+        /// Adds the offset before splitting, so 954429 with offset 1500 gives "00:15:55,929"; a time
+        /// moved before the start is 0. Hours are zero-padded to at least two digits.
         /// </summary>
         public string StartTimeString(long offset)
         {
-            var mSecStart = StartTime + offset;
+            var mSecStart = Math.Max(0, StartTime + offset);
             var hourStart = mSecStart / 3600000;
             var minStart = (mSecStart % 3600000) / 60000;
             var secStart = (mSecStart % 60000) / 1000;
@@ -41,7 +41,7 @@ namespace SmartConverterPro
         /// </summary>
         public string EndTimeString(long offset)
         {
-            var mSecEnd = EndTime + offset;
+            var mSecEnd = Math.Max(0, EndTime + offset);
             var hourEnd = mSecEnd / 3600000;
             var minEnd = (mSecEnd % 3600000) / 60000;
             var secEnd = (mSecEnd % 60000) / 1000;

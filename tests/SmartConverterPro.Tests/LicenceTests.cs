@@ -80,6 +80,14 @@ namespace SmartConverterPro.Tests
         }
 
         [Fact]
+        public void VersionStringsKeepTheComponentOrder()
+        {
+            Version v = BuildInfo.getVersionInfo();
+            Assert.Equal(v.ToString(), BuildInfo.getShortVersionString());
+            Assert.Equal(v.Major + "." + v.Minor + "." + v.Revision + " (Build " + v.Build + ")", BuildInfo.getFullVersionString());
+        }
+
+        [Fact]
         public void LicenceServerRefusalDoesNotActivate()
         {
             LicenceServer server = new LicenceServer();

@@ -43,6 +43,10 @@ namespace SmartConverterPro.Tests
             Assert.Equal(NameParser.VideoType.HomeMovie, parser.getVideoType());
             Assert.Equal("Kids at the beach", parser.getVideoName());
             Assert.Null(parser.getAirDate());
+
+            // A camera counter, or a 1080p tag with no year, is no season and episode.
+            Assert.Equal(NameParser.VideoType.HomeMovie, new NameParser("IMG_1234.mov").getVideoType());
+            Assert.Equal(NameParser.VideoType.HomeMovie, new NameParser("Kids.at.the.beach.1080p.mkv").getVideoType());
         }
     }
 }

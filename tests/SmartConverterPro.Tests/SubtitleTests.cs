@@ -31,7 +31,7 @@ namespace SmartConverterPro.Tests
         [Fact]
         public void SrtParsesIntoPlainEntries()
         {
-            Subtitle subtitle = parse("a.srt", "1\r\n00:00:01,000 --> 00:00:02,500\r\n<i>Hello</i> there\r\n\r\n2\r\n00:15:54,429 --> 00:15:56,282\r\nFirst line\r\n<b>Second</b> line");
+            Subtitle subtitle = parse("a.srt", "1\r\n00:00:01,000 --> 00:00:02,500\r\n<i>Hello</i> <font color=\"#FFFFFF\">there</font>\r\n\r\n2\r\n00:15:54,429 --> 00:15:56,282\r\nFirst line\r\n<b>Second</b> line");
             Assert.Equal(2, subtitle.EntryCount());
             Assert.Equal("Hello there", subtitle.Entries[0].Subtitle);
             Assert.Equal(1000, subtitle.Entries[0].StartTime);

@@ -34,14 +34,14 @@ namespace Daldebex.Common
         public static string getShortVersionString()
         {
             Version v = getVersionInfo();
-            string s = v.Major + "." + v.MajorRevision + "." + v.Minor + "." + v.MinorRevision;
+            string s = v.Major + "." + v.Minor + "." + v.Build + "." + v.Revision;
             return s;
         }
 
         public static string getFullVersionString()
         {
             Version v = getVersionInfo();
-            string s = v.Major + "." + v.MajorRevision + "." + v.Minor + "." + v.MinorRevision + " (Build " + v.Build + ")";
+            string s = v.Major + "." + v.Minor + "." + v.Revision + " (Build " + v.Build + ")";
             return s;
         }
 

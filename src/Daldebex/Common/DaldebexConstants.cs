@@ -140,6 +140,13 @@ namespace Daldebex.Common
             {
                 result += "Exception: " + ex.Message;
             }
+            finally
+            {
+                if (collection != null)
+                    collection.Dispose();
+                if (searcher != null)
+                    searcher.Dispose();
+            }
             return result;
 
         }
