@@ -158,14 +158,17 @@ namespace SmartConverterPro
             Settings.Default.Save();
             monitorList = JsonConvert.DeserializeObject<List<Dictionary<string, string>>>(Settings.Default.monitor_folders);
 
-            // remove the watcher for that folder
-            FileSystemWatcher watcher = reverseWatcherDictionary[folderID];
-            watcherList.Remove(watcher);
-            watcherDictionary.Remove(watcher);
-            reverseWatcherDictionary.Remove(folderID);
-            // Only stops events; the watcher is not disposed here.
-            watcher.EnableRaisingEvents = false;
-            watcher = null;
+            // remove the watcher for that folder; a saved folder has none until monitoring is first enabled
+            FileSystemWatcher watcher;
+            if (reverseWatcherDictionary.TryGetValue(folderID, out watcher))
+            {
+                watcherList.Remove(watcher);
+                watcherDictionary.Remove(watcher);
+                reverseWatcherDictionary.Remove(folderID);
+                watcher.EnableRaisingEvents = false;
+                watcher.Dispose();
+                watcher = null;
+            }
 
             // remove the list of handled files for the monitor
             handledFiles.Remove(folderID);
@@ -242,16 +245,17 @@ namespace SmartConverterPro
             // go through all the monitors in the folder and enable the FileSystemWatchers       ***Re-Enable Existing Watchers***
             if ( this.watcherList.Count > 0 )
             {
-                // Re-enables watchers kept from an earlier enable; it does not add watchers for
-                // folders added since.
+                // Re-enables watchers kept from an earlier enable or made by AddFolder.
                 foreach (FileSystemWatcher W in watcherList) { W.EnableRaisingEvents = true; }
             }
 
-            // First time start? create all the FSWatchers to monitor the folders.              ***Create New Watchers***
-            if ( (this.monitorList.Count > 0 ) && (this.watcherList.Count == 0) )
+            // First time start? create the FSWatchers for the saved folders; folders added since the start already have one.              ***Create New Watchers***
+            if ( (this.monitorList.Count > 0 ) && (this.watcherList.Count < this.monitorList.Count) )
             {
                 foreach (Dictionary<string, string> D in monitorList)
                 {
+                    if (reverseWatcherDictionary.ContainsKey(D["folderID"])) { continue; }
+
                     // set up file system monitor
                     FileSystemWatcher newFolderWatcher = this.makeFileSystemWatcher(D["path"]);
 
@@ -522,6 +526,9 @@ namespace SmartConverterPro
 
             // ignore any files we don't need to watch out for.
             if ( !( AllowedFiles.CheckExtension( Path.GetExtension(e.FullPath) ) ) ) { System.Console.WriteLine("File not on allowed list so lets ignore it."); return; }
+
+            // a temporary file may already be deleted or renamed.
+            if ( !( File.Exists(e.FullPath) ) ) { System.Console.WriteLine("File is no longer there!"); return; }
 
             FileAttributes attr = File.GetAttributes(e.FullPath);
             if ( (attr & System.IO.FileAttributes.Directory) == System.IO.FileAttributes.Directory)

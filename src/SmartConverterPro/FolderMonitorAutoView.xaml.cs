@@ -22,12 +22,12 @@ namespace SmartConverterPro
 
             set
             {
+                // The previous item no longer drives this view.
+                if (item != null) { item.ConversionItemChanged -= new EventHandler<EventArgs>(ConversionItemChanged); }
                 item = value;
                 // Throws if value is null, because metaManager is read before anything else.
                 VideoName = item.metaManager.getDisplayTitle();
                 VideoNameLabel.Content = VideoName;
-                // Each assignment adds another subscription and never removes the old one, so the
-                // previous item keeps this view alive and still drives it.
                 item.ConversionItemChanged += new EventHandler<EventArgs>(ConversionItemChanged);
             }
         }

@@ -212,11 +212,13 @@ namespace SmartConverterPro
             List<ConversionItem> remains = new List<ConversionItem>();
             foreach (ConversionItem item in autoPendingConversionItems)
             {
-                // An item that failed to open is dropped from the pending list without being
-                // marked as processed or logged here.
+                // An item that failed to open is marked as processed, logged and dropped from the
+                // pending list.
                 if (item.getState() == ConversionState.STATE_OPENERROR)
                 {
                     // not worth trying to convert this one, remove it!
+                    monitor.MarkFileAsProcessed(item.FullFileName, item.AutoFolderID);
+                    monitor.MakeANoteInTheLog(item);
                     continue;
                 }
                 if (item.readyToConvert())
@@ -450,7 +452,7 @@ namespace SmartConverterPro
             if (result == true)
             {
                 foreach(String filename in OpenFileDialog.FileNames){
-                    Console.WriteLine("File Selected = " + OpenFileDialog.FileName);
+                    Console.WriteLine("File Selected = " + filename);
                     openFile(filename);
                 }
             }
@@ -889,7 +891,7 @@ namespace SmartConverterPro
                     }
                     else
                     {
-                        MessageBox.Show("Illegal Character In File name", "The file you've added contains one or more characters that aren't allowed in Windows - \" < > | : * ? /\\. Remove any of those characters and try adding the file again.");
+                        MessageBox.Show("The file you've added contains one or more characters that aren't allowed in Windows - \" < > | : * ? /\\. Remove any of those characters and try adding the file again.", "Illegal Character In File name");
                     }
                 }
             }

@@ -234,6 +234,7 @@ namespace SmartConverterPro
                 autoLocationLabel.Content = Settings.Default.autoLocation;
                 autoAdd.IsEnabled = true;
             }
+            fbd.Dispose();
         }
 
         /// <summary>

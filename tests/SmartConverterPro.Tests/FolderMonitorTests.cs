@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
+using Newtonsoft.Json;
 using SmartConverterPro.Properties;
 using Xunit;
 
@@ -100,6 +102,53 @@ namespace SmartConverterPro.Tests
                 Assert.Equal(file, events[0].File);
                 Assert.Equal(id, events[0].FolderID);
             }
+        }
+
+        [Fact]
+        public void ChangeOfAFileAlreadyGoneIsIgnored()
+        {
+            // The watcher's Changed handler, as the watcher calls it for a temporary file deleted at once.
+            MethodInfo changed = typeof(FolderMonitor).GetMethod("watcher_Changed", BindingFlags.NonPublic | BindingFlags.Instance);
+            changed.Invoke(monitor, new object[] { null, new FileSystemEventArgs(WatcherChangeTypes.Changed, root, "temp.mp4") });
+            Assert.Empty(events);
+        }
+
+        // A folder as the program finds it saved at start: recorded, with no watcher yet.
+        private FolderMonitor startWithSavedFolder()
+        {
+            Settings.Default.monitor_folders = JsonConvert.SerializeObject(new[] { new Dictionary<string, string> { { "path", root }, { "destination", "/out" }, { "folderID", "0" }, { "threshold", "30" }, { "conversion", "IPAD" } } });
+            FolderMonitor started = (FolderMonitor)Activator.CreateInstance(typeof(FolderMonitor), true);
+            started.FolderMonitoringAutoConvert += onConvert;
+            return started;
+        }
+
+        [Fact]
+        public void SavedFolderIsScannedAndWatchedWhenMonitoringStartsAfterAnAdd()
+        {
+            string[] files = writeFiles();
+            FolderMonitor started = startWithSavedFolder();
+            try
+            {
+                started.AddFolder(Path.Combine(root, "sub"), "/out", "IPAD", "30", false);
+                started.EnableMonitoring();
+                Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Count(e => e.FolderID == "0") == 2; }, TimeSpan.FromSeconds(5)));
+                string file = Path.Combine(root, "later.mkv");
+                File.WriteAllText(file, "x");
+                Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Any(e => e.File == file && e.FolderID == "0"); }, TimeSpan.FromSeconds(5)));
+            }
+            finally
+            {
+                started.RemoveFolderWithID("1");
+                started.RemoveFolderWithID("0");
+            }
+        }
+
+        [Fact]
+        public void SavedFolderIsRemovedBeforeMonitoringStarts()
+        {
+            FolderMonitor started = startWithSavedFolder();
+            started.RemoveFolderWithID("0");
+            Assert.Empty(started.FolderList);
         }
 
         [Fact]
