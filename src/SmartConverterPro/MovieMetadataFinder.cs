@@ -254,6 +254,7 @@ namespace SmartConverterPro
             {
                 System.IO.StreamReader sr = new System.IO.StreamReader(response);
                 string data = sr.ReadToEnd();
+                sr.Close();
                 
                 Dictionary<string, dynamic> json = JsonConvert.DeserializeObject<Dictionary<string, dynamic>>(data);
 
@@ -352,6 +353,7 @@ namespace SmartConverterPro
             {
                 System.IO.StreamReader sr = new System.IO.StreamReader(response);
                 String data = sr.ReadToEnd();
+                sr.Close();
 
                 Dictionary<string, dynamic> rootObject = JsonConvert.DeserializeObject<Dictionary<string, dynamic>>(data);
                 JArray retArray = rootObject[MDB_TRANSLATIONS];
@@ -391,6 +393,7 @@ namespace SmartConverterPro
             {
                 System.IO.StreamReader sr = new System.IO.StreamReader(response);
                 string data = sr.ReadToEnd();
+                sr.Close();
 
                 dynamic json = JsonConvert.DeserializeObject<Dictionary<string, dynamic>>(data);
                 if (json.ContainsKey(MDB_RUNTIME))
@@ -525,6 +528,7 @@ namespace SmartConverterPro
             {
                 System.IO.StreamReader sr = new System.IO.StreamReader(response);
                 string data = sr.ReadToEnd();
+                sr.Close();
 
                 Dictionary<string, dynamic> json = JsonConvert.DeserializeObject<Dictionary<string, dynamic>>(data);
 
@@ -571,6 +575,7 @@ namespace SmartConverterPro
             {
                 System.IO.StreamReader sr = new System.IO.StreamReader(response);
                 string data = sr.ReadToEnd();
+                sr.Close();
 
                 Dictionary<string, dynamic> json = JsonConvert.DeserializeObject<Dictionary<string, dynamic>>(data);
 
@@ -606,6 +611,7 @@ namespace SmartConverterPro
             {
                 StreamReader sr = new StreamReader(response);
                 string data = sr.ReadToEnd();
+                sr.Close();
 
                 Dictionary<string, dynamic> json = JsonConvert.DeserializeObject<Dictionary<string, dynamic>>(data);
 
@@ -663,6 +669,7 @@ namespace SmartConverterPro
             {
                 StreamReader sr = new StreamReader(response);
                 string data = sr.ReadToEnd();
+                sr.Close();
 
                 Dictionary<string, dynamic> json = JsonConvert.DeserializeObject<Dictionary<string, dynamic>>(data);
                 JObject jo = json["images"];
@@ -705,14 +712,14 @@ namespace SmartConverterPro
                 mcon.MovieImageURL = baseURL + poster;
                 mcon.MoviesConfigured = true;
                 // Resumes whichever search was waiting on configuration. searchTitle is set by
-                // both entry points, so after foundMovieSearch both branches can run and start two
-                // requests back to back.
-                if (!string.IsNullOrEmpty(searchTitle))
+                // both entry points, so the found search is resumed alone when it is the one waiting.
+                if (!string.IsNullOrEmpty(searchTitle) && !doingFoundSearch)
                 {
                     movieTitleSearch(searchTitle, searchYear);
                 }
                 if (doingFoundSearch)
                 {
+                    doingFoundSearch = false;
                     findTranslations(this.searchID);
                 }
             }

@@ -54,8 +54,7 @@ namespace SmartConverterPro
 
             }
             // The track list is filled only once, so later calls keep the user's checkbox choices
-            // instead of rebuilding them; a second call with an already filled list takes the else
-            // branch and hides the audio label.
+            // instead of rebuilding them; the audio label is hidden only when no track is listed.
             if (convItem.audioCount() > 0 && audioTrackList.Count == 0)
             {
                 for (int i = 0; i < convItem.audioCount(); i++)
@@ -65,7 +64,7 @@ namespace SmartConverterPro
 
                 audioTrackListBox.ItemsSource = audioTrackList;
             }
-            else
+            else if (audioTrackList.Count == 0)
             {
                 audioTrackLabel.Visibility = Visibility.Hidden;
             }

@@ -49,6 +49,8 @@ namespace SmartConverterPro
             url += Uri.EscapeDataString(title);
 			this.seasonNumber = season;
 			this.episodeNumber = episode;
+			// No air date from an earlier search: the episode is looked up by season and episode.
+			searchDate = null;
 			// Clears an error from an earlier search so it is not reported with this one.
 			metaData.Remove(MetaDataKeys.METADATA_ERROR);
             doRequest(url, MetadataFinder.REQUEST_TITLE);
@@ -60,6 +62,7 @@ namespace SmartConverterPro
             // When set, the series stage looks the episode up by this date instead of by season
             // and episode.
             searchDate = airDate;
+            metaData.Remove(MetaDataKeys.METADATA_ERROR);
             string url = "http://thetvdb.com/api/GetSeries.php?seriesname=" + Uri.EscapeDataString(title);
             doRequest(url, MetadataFinder.REQUEST_TITLE);
         }
@@ -178,16 +181,15 @@ namespace SmartConverterPro
 				callback.metadataReceived (metaData);
 				return false;
 			}
-			if (File.Exists (fullLocalPath))
+			string tempLocalFileName = aSeriesID + "-" + posterIndex + "_d" + Path.GetExtension(relPath);
+			string fullTempLocalPath = cachePath + "\\" + tempLocalFileName;
+			if (File.Exists (fullTempLocalPath))
             {
                 Console.WriteLine("TVFinder:: Poster exists but might be downloading still");
 				metaData [MetaDataKeys.LOCAL_POSTER] =fullLocalPath;
 				callback.metadataReceived (metaData);
 				return false;
 			}
-
-			string tempLocalFileName = aSeriesID + "-" + posterIndex + "_d" + Path.GetExtension(relPath);
-			string fullTempLocalPath = cachePath + "\\" + tempLocalFileName;
 
 			string url = "http://thetvdb.com/banners/" + relPath;
 
@@ -208,7 +210,7 @@ namespace SmartConverterPro
                 {
                     callback.metadataReceived(metaData);
                 }
-                
+                return;
 			}
 			// Routes the stream by requestType to the matching handler, and those handlers carry
 			// the chain on.
@@ -255,6 +257,8 @@ namespace SmartConverterPro
 				XmlReader reader = XmlReader.Create (response);
 
 				XElement root = XElement.Load(reader);
+				reader.Close();
+				response.Close();
 
 				List<Dictionary<string,object>> allShows = new List<Dictionary<string,object>> ();
 				var seriesList = from series in root.Elements("Series") select series;
@@ -453,6 +457,8 @@ namespace SmartConverterPro
 				XmlReader reader = XmlReader.Create (response);
 
 				XElement root = XElement.Load(reader);
+				reader.Close();
+				response.Close();
 				var singleMovie = root.Element ("Series");
 				// Missing elements come back as "" or 0, so an absent field leaves an empty value
 				// instead of throwing.
@@ -500,6 +506,8 @@ namespace SmartConverterPro
 				XmlReader reader = XmlReader.Create (response);
 
 				XElement root = XElement.Load(reader);
+				reader.Close();
+				response.Close();
 
 				var singleEpisode = root.Element ("Episode");
 				string episodeID = getStringValueFromElement(singleEpisode, MetadataFinder.TVDB_ID);
@@ -548,6 +556,8 @@ namespace SmartConverterPro
 				XmlReader reader = XmlReader.Create (response);
 
 				XElement root = XElement.Load (reader);
+				reader.Close();
+				response.Close();
 
 				var allPosters = from poster in root.Elements("Banner")
 								 select poster;

@@ -143,7 +143,10 @@ namespace SmartConverterPro
                 }
             }
             else
+            {
                 posterTextBlock.Text = "";
+                poster.Source = null;
+            }
 
             durationLabel.Content = convItem.Duration;
 

@@ -19,15 +19,11 @@ namespace SmartConverterPro.Tests
         private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
         private readonly Func<Uri, string> answer;
         private readonly IWebProxy proxy = WebRequest.DefaultWebProxy;
-        private readonly int limit = ServicePointManager.DefaultConnectionLimit;
         public readonly List<string> Paths = new List<string>();
 
         public LocalResponder(Func<Uri, string> answer)
         {
             this.answer = answer;
-            // The finders never close their response streams; Mono keeps each connection until then,
-            // so with the default limit of 2 a chain's third request would wait for ever.
-            ServicePointManager.DefaultConnectionLimit = 100;
             listener.Start();
             WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port);
             new Thread(serve) { IsBackground = true }.Start();
@@ -81,13 +77,12 @@ namespace SmartConverterPro.Tests
         public void Dispose()
         {
             WebRequest.DefaultWebProxy = proxy;
-            ServicePointManager.DefaultConnectionLimit = limit;
             listener.Stop();
         }
     }
 
     /// <summary>
-    /// Collects the finders' callbacks and lets a test wait for the first report.
+    /// Collects the finders' callbacks and lets a test wait for each report in turn.
     /// </summary>
     public class TestCallback : MetadataCallback
     {
@@ -115,6 +110,7 @@ namespace SmartConverterPro.Tests
         public Dictionary<String, Object> Wait()
         {
             Assert.True(done.WaitOne(TimeSpan.FromSeconds(10)), "no callback within 10 s");
+            done.Reset();
             return Meta;
         }
     }

@@ -76,6 +76,20 @@ namespace SmartConverterPro.Tests
         }
 
         [Fact]
+        public void FoundFilmWaitsForTheConfigurationAndGoesOnAlone()
+        {
+            MetadataConfig.Configuration.MoviesConfigured = false;
+            TestCallback callback = new TestCallback();
+            using (LocalResponder responder = new LocalResponder(uri => answer(uri, twoFilms)))
+            {
+                new MovieMetadataFinder(Path.GetTempPath(), callback).foundMovieSearch("The Film", 604, 1999);
+                Assert.Equal("Film 604", callback.Wait()[MetaDataKeys.TITLE]);
+                Assert.Equal("/3/configuration", responder.Paths[0]);
+                Assert.DoesNotContain("/3/search/movie", responder.Paths);
+            }
+        }
+
+        [Fact]
         public void NoResultsEndsWithMetadataError()
         {
             Dictionary<string, object> meta = search("{\"results\":[]}", 0, false);

@@ -58,6 +58,29 @@ namespace SmartConverterPro.Tests
         }
 
         [Fact]
+        public void EachSearchOnOneFinderStartsClean()
+        {
+            TestCallback callback = new TestCallback();
+            using (LocalResponder responder = new LocalResponder(uri => uri.Query.Contains("Missing") ? "<Data></Data>"
+                : uri.AbsolutePath.EndsWith("GetEpisodeByAirDate.php") ? episode : answer(uri)))
+            {
+                TVMetadataFinder finder = new TVMetadataFinder(Path.GetTempPath(), callback);
+                finder.tvTitleSearch("Missing", 2, 5);
+                Assert.Equal("No Results found for Missing", callback.Wait()[MetaDataKeys.METADATA_ERROR]);
+
+                // An air-date search after a failed one reports no old error.
+                finder.tvTitleSearch("Show Name", new DateTime(2005, 10, 19));
+                Assert.False(callback.Wait().ContainsKey(MetaDataKeys.METADATA_ERROR));
+                Assert.EndsWith("GetEpisodeByAirDate.php", responder.Paths[3]);
+
+                // A season and episode search after it does not look the episode up by the old date.
+                finder.tvTitleSearch("Show Name", 2, 5);
+                callback.Wait();
+                Assert.Contains("/series/73/default/2/5/", responder.Paths[7]);
+            }
+        }
+
+        [Fact]
         public void ServerErrorEndsWithMetadataError()
         {
             TestCallback callback = new TestCallback();
