@@ -254,7 +254,8 @@ namespace SmartConverterPro
             {
                 foreach (Dictionary<string, string> D in monitorList)
                 {
-                    if (reverseWatcherDictionary.ContainsKey(D["folderID"])) { continue; }
+                    // A folder not there now, as on a drive not attached, gets its watcher at a later enable.
+                    if (reverseWatcherDictionary.ContainsKey(D["folderID"]) || !Directory.Exists(D["path"])) { continue; }
 
                     // set up file system monitor
                     FileSystemWatcher newFolderWatcher = this.makeFileSystemWatcher(D["path"]);
@@ -300,6 +301,7 @@ namespace SmartConverterPro
         {
             foreach (Dictionary<string, string> D in monitorList)
             {
+                if (!Directory.Exists(D["path"])) { continue; }
                 this.CheckFolderForNewFile(D["path"], D["folderID"], 0, true);
             }
         }

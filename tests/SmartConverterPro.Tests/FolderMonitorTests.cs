@@ -113,10 +113,14 @@ namespace SmartConverterPro.Tests
             Assert.Empty(events);
         }
 
-        // A folder as the program finds it saved at start: recorded, with no watcher yet.
-        private FolderMonitor startWithSavedFolder()
+        // A folder as the program finds it saved at start: recorded, with no watcher yet. A path
+        // given is saved before it as folder "1".
+        private FolderMonitor startWithSavedFolder(string before = null)
         {
-            Settings.Default.monitor_folders = JsonConvert.SerializeObject(new[] { new Dictionary<string, string> { { "path", root }, { "destination", "/out" }, { "folderID", "0" }, { "threshold", "30" }, { "conversion", "IPAD" } } });
+            List<Dictionary<string, string>> saved = new List<Dictionary<string, string>> { new Dictionary<string, string> { { "path", root }, { "destination", "/out" }, { "folderID", "0" }, { "threshold", "30" }, { "conversion", "IPAD" } } };
+            if (before != null)
+                saved.Insert(0, new Dictionary<string, string>(saved[0]) { ["path"] = before, ["folderID"] = "1" });
+            Settings.Default.monitor_folders = JsonConvert.SerializeObject(saved);
             FolderMonitor started = (FolderMonitor)Activator.CreateInstance(typeof(FolderMonitor), true);
             started.FolderMonitoringAutoConvert += onConvert;
             return started;
@@ -135,6 +139,24 @@ namespace SmartConverterPro.Tests
                 string file = Path.Combine(root, "later.mkv");
                 File.WriteAllText(file, "x");
                 Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Any(e => e.File == file && e.FolderID == "0"); }, TimeSpan.FromSeconds(5)));
+            }
+            finally
+            {
+                started.RemoveFolderWithID("1");
+                started.RemoveFolderWithID("0");
+            }
+        }
+
+        [Fact]
+        public void MissingSavedFolderIsPassedOverWhenMonitoringStarts()
+        {
+            // A saved folder on a drive that is not attached now.
+            writeFiles();
+            FolderMonitor started = startWithSavedFolder(Path.Combine(root, "gone"));
+            try
+            {
+                started.EnableMonitoring();
+                Assert.True(SpinWait.SpinUntil(() => { lock (events) return events.Count(e => e.FolderID == "0") == 2; }, TimeSpan.FromSeconds(5)));
             }
             finally
             {
