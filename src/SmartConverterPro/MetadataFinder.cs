@@ -157,6 +157,8 @@ namespace SmartConverterPro
             {
                 //we have an error need to call back with data:
                 Console.WriteLine("Download error: " + e.Error.Message);
+                // The failed download leaves its file behind, which would pass for a poster later.
+                System.IO.File.Delete(downloadPath);
                 // Errors are returned in the same dictionary under METADATA_ERROR, and the
                 // previous keys stay in place.
                 metaData[MetaDataKeys.METADATA_ERROR] = "Download Error. " + e.Error.Message;

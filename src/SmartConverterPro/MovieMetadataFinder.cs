@@ -269,7 +269,7 @@ namespace SmartConverterPro
                     DateTime date;
                     // Results with a missing or unparsable release date drop the key entirely, so
                     // later code must check ContainsKey before casting it to DateTime.
-                    if (DateTime.TryParse(entry[MetaDataKeys.RELEASE_DATE], out date))
+                    if (entry.ContainsKey(MetaDataKeys.RELEASE_DATE) && DateTime.TryParse((string)entry[MetaDataKeys.RELEASE_DATE], out date))
                     {
                         entry[MetaDataKeys.RELEASE_DATE] = date;
                     }

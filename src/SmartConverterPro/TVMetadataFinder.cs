@@ -510,6 +510,11 @@ namespace SmartConverterPro
 				response.Close();
 
 				var singleEpisode = root.Element ("Episode");
+				if (singleEpisode == null) {
+					metaData[MetaDataKeys.METADATA_ERROR] = "No Episode found";
+					callback.metadataReceived (metaData);
+					return;
+				}
 				string episodeID = getStringValueFromElement(singleEpisode, MetadataFinder.TVDB_ID);
 				string language = getStringValueFromElement(singleEpisode, MetadataFinder.TVDB_LANGUAGE);
 				string episodeName = getStringValueFromElement(singleEpisode, MetadataFinder.TVDB_EPISODE_NAME);

@@ -73,6 +73,10 @@ namespace SmartConverterPro.Tests
             Dictionary<string, object> meta = search(twoFilms, 0, true);
             Assert.Equal(2, ((List<Dictionary<string, object>>)meta[MetaDataKeys.ALL_VIDEOS]).Count);
             Assert.False(meta.ContainsKey(MetaDataKeys.RUNTIME));
+
+            // A film listed with no release date is kept, without one.
+            meta = search("{\"results\":[{\"id\":605,\"title\":\"The Film\"}]}", 0, true);
+            Assert.False(((List<Dictionary<string, object>>)meta[MetaDataKeys.ALL_VIDEOS])[0].ContainsKey(MetaDataKeys.RELEASE_DATE));
         }
 
         [Fact]

@@ -81,6 +81,21 @@ namespace SmartConverterPro.Tests
         }
 
         [Fact]
+        public void FailedPosterDownloadLeavesNoFileBehind()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "posters-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            TestCallback callback = new TestCallback();
+            using (new LocalResponder(uri => null))
+            {
+                new TVMetadataFinder(folder, callback).doDownload("http://thetvdb.com/banners/posters/73-1.jpg", Path.Combine(folder, "73-0_d.jpg"));
+                Assert.StartsWith("Download Error", (string)callback.Wait()[MetaDataKeys.METADATA_ERROR]);
+                Assert.Empty(Directory.GetFiles(folder));
+            }
+            Directory.Delete(folder, true);
+        }
+
+        [Fact]
         public void ServerErrorEndsWithMetadataError()
         {
             TestCallback callback = new TestCallback();
@@ -90,6 +105,13 @@ namespace SmartConverterPro.Tests
                 Dictionary<string, object> meta = callback.Wait();
                 Assert.Contains("500", (string)meta[MetaDataKeys.METADATA_ERROR]);
                 Assert.False(callback.SearchResults);
+            }
+
+            // An air date with no episode is an error too, not an empty episode.
+            using (new LocalResponder(uri => uri.AbsolutePath.EndsWith("GetEpisodeByAirDate.php") ? "<Data><Error>No results</Error></Data>" : answer(uri)))
+            {
+                new TVMetadataFinder(Path.GetTempPath(), callback).tvTitleSearch("Show Name", new DateTime(2005, 10, 19));
+                Assert.True(callback.Wait().ContainsKey(MetaDataKeys.METADATA_ERROR));
             }
         }
     }
