@@ -318,9 +318,9 @@ namespace SmartConverterPro
         {
 
             //S01E22
-            if (Regex.IsMatch(fileName, @"[Ss]\d{1,2}\s{0,3}[Ee]\d{1,2}"))
+            if (Regex.IsMatch(fileName, @"[Ss]\d{1,2}\s{0,3}[Ee]\d{1,3}"))
             {
-                Match regS = Regex.Match(fileName, @"[Ss]\d{1,2}\s{0,3}[Ee]\d{1,2}");
+                Match regS = Regex.Match(fileName, @"[Ss]\d{1,2}\s{0,3}[Ee]\d{1,3}");
                 
                 Match regSeason = Regex.Match(regS.Value, "[Ss]");
                 Match regEpisode = Regex.Match(regS.Value, "[Ee]");
@@ -406,9 +406,9 @@ namespace SmartConverterPro
             {
                 Match reg = Regex.Match(fileName, @"(\W|_)\d{3}(\W|_)");
 
-                // Skips the "264" of codec tags such as "x264"; the method then returns false
-                // without trying the later patterns.
-                if (reg.Value.Contains("264"))
+                // Skips the "264" and "265" of codec tags such as "x264" and "x265"; the method then
+                // returns false without trying the later patterns.
+                if (reg.Value.Contains("264") || reg.Value.Contains("265"))
                     return false;
 
                 int post;
@@ -432,7 +432,7 @@ namespace SmartConverterPro
             {
                 Match reg = Regex.Match(fileName, @"[^0-9]\d{3}$");
 
-                if (reg.Value.Contains("264"))
+                if (reg.Value.Contains("264") || reg.Value.Contains("265"))
                     return false;
 
                 int post;
@@ -564,9 +564,9 @@ namespace SmartConverterPro
             // "1080p" is removed first so its digits are never taken for a year.
             String formatted = fileName.Replace("1080p", "");
 
-            if (Regex.IsMatch(formatted, @"\d{4}"))
+            if (Regex.IsMatch(formatted, @"(?<!\d)\d{4}(?!\d)"))
             {
-                MatchCollection matches = Regex.Matches(formatted, @"\d{4}");
+                MatchCollection matches = Regex.Matches(formatted, @"(?<!\d)\d{4}(?!\d)");
                 if (matches.Count > 1)
                 {
                     bool found = false;

@@ -197,8 +197,8 @@ namespace SmartConverterPro
 
             foreach (SubtitleEntry entry in Entries)
             {
-                long startTime = entry.StartTime + OffSet;
-                long endTime = entry.EndTime + OffSet;
+                long startTime = Math.Max(0, entry.StartTime + OffSet);
+                long endTime = Math.Max(0, entry.EndTime + OffSet);
 
                 // For example, 954429 ms splits into 0 h, 15 min, 54 s and 429 ms.
                 long startHour = startTime / 3600000;

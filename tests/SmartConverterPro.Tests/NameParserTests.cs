@@ -14,6 +14,9 @@ namespace SmartConverterPro.Tests
             Assert.Equal(2, parser.getSeason());
             Assert.Equal(5, parser.getEpisode());
             Assert.Null(parser.getAirDate());
+
+            // A three-digit episode keeps its last digit.
+            Assert.Equal(100, new NameParser("Show.Name.S01E100.720p.HDTV.x264.mkv").getEpisode());
         }
 
         [Fact]
@@ -34,6 +37,8 @@ namespace SmartConverterPro.Tests
             Assert.Equal("Dune Part Two", parser.getVideoName());
             Assert.Equal(2024, parser.getYear());
             Assert.Equal(new DateTime(2024, 1, 1), parser.getAirDate());
+            Assert.True(new NameParser("Dune.Part.Two.2024.1080p.WEBRip.x265.mkv").isMovie());
+            Assert.True(new NameParser("Dune.Part.Two.2024.1080p.WEB-DL.H.265-GROUP.mkv").isMovie());
         }
 
         [Fact]
@@ -47,6 +52,8 @@ namespace SmartConverterPro.Tests
             // A camera counter, or a 1080p tag with no year, is no season and episode.
             Assert.Equal(NameParser.VideoType.HomeMovie, new NameParser("IMG_1234.mov").getVideoType());
             Assert.Equal(NameParser.VideoType.HomeMovie, new NameParser("Kids.at.the.beach.1080p.mkv").getVideoType());
+            // Nor is a phone's date and time stamp a film's year.
+            Assert.Equal(NameParser.VideoType.HomeMovie, new NameParser("VID_20190704_123456.mp4").getVideoType());
         }
     }
 }

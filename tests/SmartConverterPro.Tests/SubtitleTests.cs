@@ -49,6 +49,11 @@ namespace SmartConverterPro.Tests
             subtitle.writeSubtitle(outFile);
             Assert.Equal(outFile, subtitle.WorkingFile);
             Assert.Equal(new[] { "1", "01:00:00,500 --> 01:00:02,400", "Hello", "" }, File.ReadAllLines(outFile));
+
+            // A time moved before the start is written as zero.
+            subtitle.OffSet = -3600000;
+            subtitle.writeSubtitle(outFile);
+            Assert.Equal(new[] { "1", "00:00:00,000 --> 00:00:00,900", "Hello", "" }, File.ReadAllLines(outFile));
         }
 
         [Fact]
