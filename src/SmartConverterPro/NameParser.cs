@@ -165,16 +165,16 @@ namespace SmartConverterPro
                         matched = true;
                         break;
                     }
-                    // A year followed by month and day components, e.g. "2012.06.05", marks a
-                    // dated episode; the month must be 1 to 12 and the day 1 to 31, with no check
-                    // of the day against the month.
+                    // A year after the show's name, followed by month and day components, e.g.
+                    // "2012.06.05", marks a dated episode; the month must be 1 to 12 and the day 1
+                    // to 31, with no check of the day against the month.
                     if (isYear(element))
                     {
 
                         int index = Array.IndexOf(fileNameComponents, element);
 
 
-                        if (index < fileNameComponents.Length - 1)
+                        if (index > 0 && index < fileNameComponents.Length - 1)
                         {                                 
                             String nextElement = fileNameComponents[index + 1];
 
@@ -505,7 +505,7 @@ namespace SmartConverterPro
                 Match reg = Regex.Match(fileName, @"\d{4}(\.|-)\d{2}(\.|-)\d{2}");
 
                 String posYear = reg.Value.Substring(0,4);  
-                if (isYear(posYear))
+                if (reg.Index > 0 && isYear(posYear))
                 {
                     year = int.Parse(posYear);
                     String posMonth =reg.Value.Substring(5, 2);
@@ -572,7 +572,7 @@ namespace SmartConverterPro
                     bool found = false;
                     // With several four-digit runs the later ones are checked first, since a title
                     // can itself contain digits; e.g. "2001.A.Space.Odyssey.1968" takes 1968. The
-                    // first run is the fallback.
+                    // first run is the fallback, unless it opens the name and leaves no title.
                     for (int i = 1; i < matches.Count; i++)
                     {
 
@@ -593,7 +593,7 @@ namespace SmartConverterPro
                     {
                         Match reg = matches[0];
                         String match = reg.Value;
-                        if (isYear(match))
+                        if (reg.Index > 0 && isYear(match))
                         {
                             year = int.Parse(match);
                             videoName = makeName(formatted, reg.Index);
@@ -608,7 +608,7 @@ namespace SmartConverterPro
                 {
                     Match reg = matches[0];
                     String match = reg.Value;
-                    if (isYear(match))
+                    if (reg.Index > 0 && isYear(match))
                     {
                         year = int.Parse(match);
                         videoName = makeName(formatted, reg.Index);

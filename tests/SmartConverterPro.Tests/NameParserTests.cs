@@ -54,6 +54,10 @@ namespace SmartConverterPro.Tests
             Assert.Equal(NameParser.VideoType.HomeMovie, new NameParser("Kids.at.the.beach.1080p.mkv").getVideoType());
             // Nor is a phone's date and time stamp a film's year.
             Assert.Equal(NameParser.VideoType.HomeMovie, new NameParser("VID_20190704_123456.mp4").getVideoType());
+            // A date that opens the name leaves no series or film name, so it is a home video too.
+            parser = new NameParser("2019-07-04 Birthday.mp4");
+            Assert.Equal(NameParser.VideoType.HomeMovie, parser.getVideoType());
+            Assert.Equal("2019 07 04 Birthday", parser.getVideoName());
         }
     }
 }
