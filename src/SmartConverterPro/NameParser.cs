@@ -180,9 +180,9 @@ namespace SmartConverterPro
 
                             if (Regex.IsMatch(nextElement, @"^\d{1,2}$") && nextElement.Length <= 2)
                             {
-                                int tmposMonth = int.Parse(nextElement);
+                                int posMonth = int.Parse(nextElement);
 
-                                if (tmposMonth >= 1 && tmposMonth <= 12)
+                                if (posMonth >= 1 && posMonth <= 12)
                                 {
                                     // Needs at least two components after the year so the day can
                                     // be read.
@@ -199,7 +199,7 @@ namespace SmartConverterPro
                                                 matched = true;
 
                                                 year = int.Parse(element);
-                                                month = tmposMonth;
+                                                month = posMonth;
                                                 day = posDayI;
 
                                                 videoName = makeName(fileNameComponents, Array.IndexOf(fileNameComponents, element));
@@ -259,17 +259,17 @@ namespace SmartConverterPro
         /// </summary>
         private String makeName(String[] components, int infoIndex)
         {
-            String tmp = "";
+            String name = "";
             
             for (int i = 0; i < infoIndex; i++)
             {
                 String sanitized = components[i].Replace("-", " ");
                 sanitized = sanitized.Replace("_", " ");
                 
-                tmp = tmp + sanitized + " ";
+                name = name + sanitized + " ";
             }
 
-            return tmp.Trim();
+            return name.Trim();
         }
 
         /// <summary>
@@ -280,18 +280,18 @@ namespace SmartConverterPro
         {
 
 
-            String tmp = "";
+            String name = "";
 
 
             if (matchIndex == 0)
-                return tmp;
+                return name;
 
-            tmp = file.Substring(0, matchIndex - 1);
+            name = file.Substring(0, matchIndex - 1);
 
-            tmp = tmp.Replace(".", " ");
-            tmp = tmp.Replace("-", " ");
-            tmp = tmp.Replace("_", " ");
-            return tmp.Trim();
+            name = name.Replace(".", " ");
+            name = name.Replace("-", " ");
+            name = name.Replace("_", " ");
+            return name.Trim();
         }
 
         private bool isYear(String element)
@@ -411,13 +411,13 @@ namespace SmartConverterPro
                 if (reg.Value.Contains("264") || reg.Value.Contains("265"))
                     return false;
 
-                int post;
-                int.TryParse(reg.Value.Substring(1,3), out post);
+                int value;
+                int.TryParse(reg.Value.Substring(1,3), out value);
 
-                if (post >= 0)
+                if (value >= 0)
                 {
-                    season = post / 100;
-                    episode = post % 100;
+                    season = value / 100;
+                    episode = value % 100;
 
                     videoName = makeName(fileName, reg.Index + 1);
 
@@ -435,13 +435,13 @@ namespace SmartConverterPro
                 if (reg.Value.Contains("264") || reg.Value.Contains("265"))
                     return false;
 
-                int post;
-                int.TryParse(reg.Value.Substring(reg.Value.Length-3, 3), out post);
+                int value;
+                int.TryParse(reg.Value.Substring(reg.Value.Length-3, 3), out value);
 
-                if (post >= 0)
+                if (value >= 0)
                 {
-                    season = post / 100;
-                    episode = post % 100;
+                    season = value / 100;
+                    episode = value % 100;
 
                     videoName = makeName(fileName, reg.Index + 1);
 
@@ -456,13 +456,13 @@ namespace SmartConverterPro
             {
                 Match reg = Regex.Match(fileName, @"^\d{3}\b");
 
-                int post;
-                int.TryParse(reg.Value, out post);
+                int value;
+                int.TryParse(reg.Value, out value);
 
-                if (post >= 0)
+                if (value >= 0)
                 {
-                    season = post / 100;
-                    episode = post % 100;
+                    season = value / 100;
+                    episode = value % 100;
 
                     videoName = makeName(fileName, reg.Index + 1);
 
@@ -508,10 +508,8 @@ namespace SmartConverterPro
                 if (reg.Index > 0 && isYear(posYear))
                 {
                     year = int.Parse(posYear);
-                    String posMonth =reg.Value.Substring(5, 2);
-                    month = int.Parse(posMonth);
-                    String posDay = reg.Value.Substring(8, 2);
-                    day = int.Parse(posDay);
+                    month = int.Parse(reg.Value.Substring(5, 2));
+                    day = int.Parse(reg.Value.Substring(8, 2));
 
                     if (month > 0 && month <= 12 && day > 0 && day <= 31)
                     {

@@ -54,22 +54,22 @@ namespace SmartConverterPro
                 return;
             }
 
-            Size s = convItem.getResolution();
+            Size currentSize = convItem.getResolution();
 
             resolutions.Clear();
 
             // This entry always comes first; its "Current" prefix is what the radio Loaded handler
             // and updateConversion look for.
-            resolutions.Add("Current Resolution (" + s.Width + " x " + s.Height + ")");
+            resolutions.Add("Current Resolution (" + currentSize.Width + " x " + currentSize.Height + ")");
             foreach (Dictionary<String, Object> dict in options)
             {
                 int scanline = (int)dict["scanlines"];
                 // Only sizes smaller than the source height are offered, so a 480-line source
                 // lists 240p but not 720p or 480p.
-                if (s.Height > scanline)
+                if (currentSize.Height > scanline)
                 {
 
-                    Size newSize = calculateNewSize(s, scanline);
+                    Size newSize = calculateNewSize(currentSize, scanline);
                     resolutions.Add(dict["name"] + " (" + newSize.Width + " x " + newSize.Height + ")");
                 }
             }

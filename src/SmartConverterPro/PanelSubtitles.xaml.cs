@@ -47,14 +47,14 @@ namespace SmartConverterPro
                     LanguageLookup lang = new LanguageLookup();
                     string langEntry = lang.FindName(subtitleCode);
                     if (string.IsNullOrEmpty(langEntry)) langEntry = "Unknown";
-                    List<string> idList = lang.AllNames;
+                    List<string> languageList = lang.AllNames;
                     // "Unknown" goes first in the options so a track whose code has no name still
                     // has a matching entry for the combo box selection.
-                    idList.Insert(0, "Unknown");
+                    languageList.Insert(0, "Unknown");
                     var track = new Dictionary<string, object>();
                     track.Add("selection", langEntry);
                     track.Add("checked", true);
-                    track.Add("options", idList);
+                    track.Add("options", languageList);
 
                     // add it to the list
                     internalSubTrackList.Add(track);
@@ -67,18 +67,18 @@ namespace SmartConverterPro
             externalSubTrackList.Clear();
             for (int f = 0; f < convItem.FileCount(); f++)
             {
-                for (int i = 0; i < convItem.subtitleCount((int)f); i++)
+                for (int i = 0; i < convItem.subtitleCount(f); i++)
                 {
                     // File 0 is skipped; only tracks from files after the first are listed as
                     // external.
                     if (f > 0)
                     {
-                        string longDescription = convItem.GetSubtitleDescription(TrackIndex.Make((int)f, i));
-                        Subtitle s = convItem.GetSubtitle(TrackIndex.Make((int)f, i));
+                        string longDescription = convItem.GetSubtitleDescription(TrackIndex.Make(f, i));
+                        Subtitle s = convItem.GetSubtitle(TrackIndex.Make(f, i));
                         // The Edit button's DataContext is bound to this inner "track" dictionary,
                         // so its click handler reads "subtitle" and "index" from here, not from
                         // the outer row.
-                        Dictionary<string, object> foo2 = new Dictionary<string, object>
+                        Dictionary<string, object> track = new Dictionary<string, object>
                         {
                             ["subtitle"] = s,
                             ["index"] = TrackIndex.Make(f, i),
@@ -87,7 +87,7 @@ namespace SmartConverterPro
                             {
                                 ["description"] = longDescription,
                                 ["checked"] = true,
-                                ["track"] = foo2,
+                                ["track"] = track,
                                 ["index"] = TrackIndex.Make(f, i),
                             });
                     }

@@ -82,11 +82,11 @@ namespace SmartConverterPro
 
                 // A checked box means the track is kept, so the skip flag is its negation; the
                 // setter is called only when the value differs from what the item already holds.
-                bool currentVal = !(bool)dict["checked"];
+                bool skipAudio = !(bool)dict["checked"];
 
-                if (currentVal != convItem.GetSkipAudio(i))
+                if (skipAudio != convItem.GetSkipAudio(i))
                 {
-                    convItem.SetSkipAudio(i, currentVal);
+                    convItem.SetSkipAudio(i, skipAudio);
                 }
 
             }

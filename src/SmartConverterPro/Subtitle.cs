@@ -81,10 +81,10 @@ namespace SmartConverterPro
 
             foreach (String line in File.ReadAllLines(filePath, encoding))
             {
-                var tempLine = line.Trim();
+                var trimmedLine = line.Trim();
                 if (state == 1 || state == 0)
                 {
-                    if (Int32.TryParse(tempLine, out int entryCount))
+                    if (Int32.TryParse(trimmedLine, out int entryNumber))
                     {
                         entry = new SubtitleEntry();
                         state = 2;
@@ -93,7 +93,7 @@ namespace SmartConverterPro
                 else if (state == 2)
                 {
                     string[] stringSeparators = new string[] { "-->" };
-                    var stringArray = tempLine.Split(stringSeparators, StringSplitOptions.None);
+                    var stringArray = trimmedLine.Split(stringSeparators, StringSplitOptions.None);
                     if (stringArray.Count() < 2)
                     {
                         state = 0;
@@ -104,7 +104,6 @@ namespace SmartConverterPro
 
                     if (entry.StartTime < 0 || entry.EndTime < 0)
                     {
-                        Exception e = new Exception();
                         state = 0;
                         continue;
                     }
@@ -112,7 +111,7 @@ namespace SmartConverterPro
                 }
                 else if (state == 3)
                 {
-                    if (tempLine.Length == 0)
+                    if (trimmedLine.Length == 0)
                     {
                         Entries.Add(entry);
                         state = 1;
@@ -151,8 +150,7 @@ namespace SmartConverterPro
         {
             // Expects "hh:mm:ss,mmm". Both ':' and ',' split, so "00:15:54,429" gives 15*60000 +
             // 54*1000 + 429 = 954429. Any unparsable part yields -1, which ParseFile rejects.
-            string trimTime = subTime.Trim();
-            var timeArray = trimTime.Split(':',',');
+            var timeArray = subTime.Trim().Split(':',',');
             if (timeArray.Count() < 4)
             {
                 return -1;
@@ -284,9 +282,7 @@ namespace SmartConverterPro
             }
             // Removes tags such as "<i>", "</b>" and "<font color=...>": a '<' or '/', one character
             // other than '-', then letters, any attributes after a space, and '>'.
-            string result = Regex.Replace(subText, @"[</][^-][a-z]*(\s[^<>]*)?[>]", "", RegexOptions.IgnoreCase);
-            
-            return result;
+            return Regex.Replace(subText, @"[</][^-][a-z]*(\s[^<>]*)?[>]", "", RegexOptions.IgnoreCase);
         }
 
         /// <summary>

@@ -32,8 +32,7 @@ namespace SmartConverterPro
             var minStart = (mSecStart % 3600000) / 60000;
             var secStart = (mSecStart % 60000) / 1000;
             var msStart = (mSecStart % 1000);
-            var tString = String.Format("{0:D2}:{1:D2}:{2:D2},{3:D3}", hourStart, minStart, secStart, msStart);
-            return tString;
+            return String.Format("{0:D2}:{1:D2}:{2:D2},{3:D3}", hourStart, minStart, secStart, msStart);
         }
 
         /// <summary>
@@ -46,8 +45,7 @@ namespace SmartConverterPro
             var minEnd = (mSecEnd % 3600000) / 60000;
             var secEnd = (mSecEnd % 60000) / 1000;
             var msEnd = (mSecEnd % 1000);
-            var tString = String.Format("{0:D2}:{1:D2}:{2:D2},{3:D3}", hourEnd, minEnd, secEnd, msEnd);
-            return tString;
+            return String.Format("{0:D2}:{1:D2}:{2:D2},{3:D3}", hourEnd, minEnd, secEnd, msEnd);
         }
     }
 }
