@@ -33,7 +33,7 @@ namespace SmartConverterPro
     public partial class MainWindow : Window
     {
         bool bProcessing = false;
-        bool IsAutoProccessing = false;
+        bool IsAutoProcessing = false;
         bool bCancelAll = false;
         private bool isRegistered;
         private bool isExpired;
@@ -98,8 +98,7 @@ namespace SmartConverterPro
             if (System.IO.File.Exists(logfile))
             {
                 fileInfo = new FileInfo(logfile);
-                var length = fileInfo.Length;
-                if (length > 300000)
+                if (fileInfo.Length > 300000)
                 {
                     try
                     {
@@ -252,7 +251,7 @@ namespace SmartConverterPro
             // active.
             if (autoConversionItems.Count > 0)
             {
-                if (IsAutoProccessing)
+                if (IsAutoProcessing)
                 {
                     return;
                 }
@@ -293,11 +292,11 @@ namespace SmartConverterPro
             item.AutoCode = code;
             item.AutoLocation = destination;
             item.AutoFolderID = folderId;
-            int i = 0;
-            // If TryParse fails, i is set to 0, so a blank or non-numeric threshold accepts every
-            // file with a positive duration.
-            Int32.TryParse(threshold, out i);
-            item.AutoThreshold = i;
+            int parsedThreshold = 0;
+            // If TryParse fails, parsedThreshold is set to 0, so a blank or non-numeric threshold
+            // accepts every file with a positive duration.
+            Int32.TryParse(threshold, out parsedThreshold);
+            item.AutoThreshold = parsedThreshold;
             if (autoPendingConversionItems == null)
             {
                 autoPendingConversionItems = new List<ConversionItem>();
@@ -588,7 +587,7 @@ namespace SmartConverterPro
         /// </summary>
         private void startAutoConversion(ConversionItem c)
         {
-            IsAutoProccessing = true;
+            IsAutoProcessing = true;
             if (monitor == null)
             {
                 monitor = FolderMonitor.GlobalFolderMonitor;
@@ -608,7 +607,7 @@ namespace SmartConverterPro
         public void onConversionCompleted(ConversionItem c, bool bCancelled, string error)
         {
 
-            ConversionItem item = (ConversionItem)c;
+            ConversionItem item = c;
             if (item.IsAutomatic)
             {
                 onAutoConversionCompleted(item);
@@ -675,7 +674,7 @@ namespace SmartConverterPro
             }
             // move on to the reast.
             autoConversionItems.Remove(item);
-            IsAutoProccessing = false;
+            IsAutoProcessing = false;
             AutoView.Visibility = Visibility.Hidden;
             monitor.MakeANoteInTheLog(item);
 
@@ -716,8 +715,7 @@ namespace SmartConverterPro
             setProcessing(true);
             // The batch always starts from the first list entry. startConversion skips entries
             // that are not ready, such as ones already finished.
-            ConversionItem c = (ConversionItem)listBox.Items[0];
-            startConversion(c);
+            startConversion((ConversionItem)listBox.Items[0]);
         }
 
         internal ConversionDestination getSelectedDestination()
@@ -828,8 +826,7 @@ namespace SmartConverterPro
                 txtSelection.Content = "Select a conversion type";
             }
             else {
-                ConversionDestination d = destButtons.getDestination();
-                txtSelection.Content = String.Format("Convert for {0}", d.name);
+                txtSelection.Content = String.Format("Convert for {0}", destButtons.getDestination().name);
             }
         }
 
@@ -1074,8 +1071,8 @@ namespace SmartConverterPro
             }
             foreach (String posterData in saved)
             {
-                String[] tmp = posterData.Split(':');
-                defaultPosters.Add(tmp[0], tmp[1]);
+                String[] parts = posterData.Split(':');
+                defaultPosters.Add(parts[0], parts[1]);
             }
         }
         void saveDefaultPosters()

@@ -11,12 +11,12 @@ namespace SmartConverterPro
     /// </summary>
     public partial class SettingsWindow : Window
     {
-        LanguageLookup ll;
+        LanguageLookup languageLookup;
 
         public SettingsWindow()
         {
             InitializeComponent();
-            ll = new LanguageLookup();
+            languageLookup = new LanguageLookup();
             loadSettings();
         }
 
@@ -80,13 +80,13 @@ namespace SmartConverterPro
 
             string selectedLanguageName = Settings.Default.metadataLanguage;
             languageComboBox.Items.Clear();
-            foreach (string name in ll.AllNames)
+            foreach (string name in languageLookup.AllNames)
             {
-                string code = ll.FindCode(name);
+                string code = languageLookup.FindCode(name);
                 // Languages with an empty name or no code are left out of the list, so they can
                 // never be selected.
                 if (!String.IsNullOrEmpty(name) && !String.IsNullOrEmpty(code)) { 
-                    LanguageItem item = new LanguageItem(name, ll.FindCode(name)); //create a LanguageItem from this language/code pair
+                    LanguageItem item = new LanguageItem(name, languageLookup.FindCode(name)); //create a LanguageItem from this language/code pair
                     languageComboBox.Items.Add(item); //load it to the ComboBox list
                     if (name.Equals(selectedLanguageName))
                         languageComboBox.SelectedItem = item; //mark it as the selected value if necessary
@@ -123,7 +123,7 @@ namespace SmartConverterPro
             // setting is saved; loadSettings leaves the combo empty when the stored name matches
             // no listed language.
             Settings.Default.metadataLanguage = selectedItem.LanguageName;
-            Settings.Default.metadataCode = ll.FindISO6391Code(selectedItem.LanguageCode);
+            Settings.Default.metadataCode = languageLookup.FindISO6391Code(selectedItem.LanguageCode);
 
             Settings.Default.aac_passthrough = (bool)PreserveAacCheckBox.IsChecked;
             Settings.Default.squareTVPosters = (bool)squarePostersCheckBox.IsChecked;
