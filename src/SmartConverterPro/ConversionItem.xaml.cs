@@ -66,7 +66,7 @@ namespace SmartConverterPro
             progressTimer = new DispatcherTimer();
             progressTimer.Interval = TimeSpan.FromMilliseconds(500);
             progressTimer.Tick += progressTimer_Tick;
-            titleText.Text = GetDisplyName();
+            titleText.Text = GetDisplayName();
             setState(ConversionState.STATE_OPENING, null);
             converter.readFile(path);
         }
@@ -510,7 +510,7 @@ namespace SmartConverterPro
             return metaManager.MetaData;
         }
 
-        public string GetDisplyName()
+        public string GetDisplayName()
         {
             string title = metaManager.getDisplayTitle();
             return String.IsNullOrEmpty(title) ? FileName : title;
@@ -520,7 +520,7 @@ namespace SmartConverterPro
         {
             Dispatcher.BeginInvoke(new Action(() =>
             {
-                titleText.Text = GetDisplyName();
+                titleText.Text = GetDisplayName();
                 showImage();
                 panel.panelMeta.updatePanel();
             }));

@@ -119,9 +119,9 @@ namespace SmartConverterPro
         public void AddFolder(string path, string destPath, string conversionType, string threshold, bool convertExisting)
         {
             // create dictionary with folder information
-            Dictionary<string, string> temp = new Dictionary<string, string>() { {"path", path}, {"destination", destPath}, {"folderID", (nextFolderID++).ToString()}, {"threshold", threshold}, {"conversion", conversionType}  };
+            Dictionary<string, string> folderRecord = new Dictionary<string, string>() { {"path", path}, {"destination", destPath}, {"folderID", (nextFolderID++).ToString()}, {"threshold", threshold}, {"conversion", conversionType}  };
             // The ID is post-incremented here, so it is taken before the record is saved.
-            monitorList.Add(temp);
+            monitorList.Add(folderRecord);
 
             // MARK FOLDERS FIRST.
             Settings.Default.monitor_folders = JsonConvert.SerializeObject(monitorList, Newtonsoft.Json.Formatting.None );
@@ -129,15 +129,15 @@ namespace SmartConverterPro
             monitorList = JsonConvert.DeserializeObject<List<Dictionary<string, string>>>(Settings.Default.monitor_folders);
 
             // Check all existing files now before enabling the monitor. Check existing synchronously on main thread
-            this.CheckFolderForNewFile(path, temp["folderID"], 0, convertExisting);   // Check the whole directory file list.
+            this.CheckFolderForNewFile(path, folderRecord["folderID"], 0, convertExisting);   // Check the whole directory file list.
 
             // set up file system monitor
             FileSystemWatcher newFolderWatcher = this.makeFileSystemWatcher(path);
 
             // save
             watcherList.Add(newFolderWatcher);
-            watcherDictionary[newFolderWatcher] = temp["folderID"];                 // map watcher object -> folderID
-            reverseWatcherDictionary[temp["folderID"]] = newFolderWatcher;          // map folderID -> watcher object
+            watcherDictionary[newFolderWatcher] = folderRecord["folderID"];                 // map watcher object -> folderID
+            reverseWatcherDictionary[folderRecord["folderID"]] = newFolderWatcher;          // map folderID -> watcher object
         }
 
 
@@ -146,13 +146,13 @@ namespace SmartConverterPro
         {
             // If no record matches, this empty dictionary makes Remove a no-op rather than
             // throwing.
-            Dictionary<string, string> temp = new Dictionary<string, string>();
+            Dictionary<string, string> folderRecord = new Dictionary<string, string>();
             foreach (Dictionary<string, string> D in monitorList)
             {
-                if (folderID.Equals(D["folderID"])) { temp = D; }
+                if (folderID.Equals(D["folderID"])) { folderRecord = D; }
             }
 
-            monitorList.Remove(temp);
+            monitorList.Remove(folderRecord);
 
             Settings.Default.monitor_folders = JsonConvert.SerializeObject(monitorList, Newtonsoft.Json.Formatting.None );
             Settings.Default.Save();
@@ -209,7 +209,7 @@ namespace SmartConverterPro
             Dictionary<string, string> newItem = new Dictionary<string, string>();
 
             newItem["file"] = c.FullFileName;
-            newItem["displayName"] = c.GetDisplyName();
+            newItem["displayName"] = c.GetDisplayName();
             newItem["finalFile"] = c.FinalFile;
             newItem["conversionCode"] = c.AutoCode;
             newItem["duration"] = "" + c.MovieDuration;

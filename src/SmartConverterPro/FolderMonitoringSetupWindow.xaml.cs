@@ -158,8 +158,7 @@ namespace SmartConverterPro
             if (FolderListView.SelectedItem == null) { return; }
 
             // remove the folder from the monitor list
-            Dictionary<string, string> tempItem = monitoredFolders[FolderListView.SelectedIndex];
-            FolderMonitor.GlobalFolderMonitor.RemoveFolderWithID(tempItem["folderID"]);
+            FolderMonitor.GlobalFolderMonitor.RemoveFolderWithID(monitoredFolders[FolderListView.SelectedIndex]["folderID"]);
 
             // Reloads from settings, which RemoveFolderWithID has just written, so the view
             // matches the saved state.
