@@ -52,7 +52,7 @@ namespace SmartConverterPro
         public static string MDB_IMDBID = "imdb_id";
         public static string MDB_GENRES = "genres";
         public static string MDB_PRODUCTION_COMPANIES = "production_companies";
-        public static string MDB_PRODUCITON_COUNTRIES = "production_countries";
+        public static string MDB_PRODUCTION_COUNTRIES = "production_countries";
         public static string MDB_SPOKEN_LANGUAGES = "spoken_languages";
         public static string MDB_CAST = "cast";
         public static string MDB_CREW = "crew";
@@ -131,14 +131,14 @@ namespace SmartConverterPro
             
             // A file name ending in "_d" marks a download that is moved to the name without the
             // suffix and also raises metadataPosterDownloadFinished.
-            string t = Path.GetFileNameWithoutExtension(downloadPath);
+            string baseName = Path.GetFileNameWithoutExtension(downloadPath);
             if ( e.Error == null )
             {
-                if ( t.EndsWith("_d") )
+                if ( baseName.EndsWith("_d") )
                 {
                     // Example: "123_d.jpg" becomes "123.jpg" in the same folder.
-                    string xt = t.Remove(t.Length - 2) + Path.GetExtension(downloadPath);
-                    string nPath = Path.Combine(Path.GetDirectoryName(downloadPath), xt);
+                    string finalName = baseName.Remove(baseName.Length - 2) + Path.GetExtension(downloadPath);
+                    string nPath = Path.Combine(Path.GetDirectoryName(downloadPath), finalName);
                     System.IO.File.Copy(downloadPath, nPath, true);
                     System.IO.File.Delete(downloadPath);
                     metaData[MetaDataKeys.LOCAL_POSTER] = nPath;

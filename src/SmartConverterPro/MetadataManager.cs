@@ -268,8 +268,7 @@ namespace SmartConverterPro
                 if (metaData.ContainsKey(MetaDataKeys.RELEASE_DATE))
                 {
                     DateTime rDate = (DateTime)metaData[MetaDataKeys.RELEASE_DATE];
-                    int year = rDate.Year;
-                    title += " (" + year + ")";
+                    title += " (" + rDate.Year + ")";
                 }
             }
 
@@ -536,8 +535,7 @@ namespace SmartConverterPro
             if (e.Error == null)
             {
                 System.Console.WriteLine("TVDB search completed");
-                System.IO.Stream responStream = e.Result;
-                XmlReader reader = XmlReader.Create(responStream);
+                XmlReader reader = XmlReader.Create(e.Result);
 
                 XElement xDoc = XElement.Load(reader);
                 XElement series = xDoc.Element("Series");
@@ -555,8 +553,8 @@ namespace SmartConverterPro
         /// </summary>
         private bool customTVArtworkExists(int SeriesID)
         {
-            string fPath = SeriesID + "-custom";
-            string[] files = Directory.GetFiles(this.MetadataCachePath, fPath + ".*");
+            string customFileName = SeriesID + "-custom";
+            string[] files = Directory.GetFiles(this.MetadataCachePath, customFileName + ".*");
             return files.Length > 0;
         }
 

@@ -117,19 +117,19 @@ namespace SmartConverterPro {
                 // episode parse as integers.
                 int season = int.Parse(seasonTextBox.Text);
                 int episode = int.Parse(episodeTextBox.Text);
-                TVMetadataFinder TVFinger = finder as TVMetadataFinder;
-                TVFinger.findSeries(selection[MetaDataKeys.SERIES_ID], season, episode);
+                TVMetadataFinder tvFinder = finder as TVMetadataFinder;
+                tvFinder.findSeries(selection[MetaDataKeys.SERIES_ID], season, episode);
 			}
             if (panelManager.isMovie() && resultsListView.SelectedItem != null) {
                 Dictionary<string, dynamic> selection = resultsListView.SelectedItem as Dictionary<string, dynamic>;
-                MovieMetadataFinder movieFinger = finder as MovieMetadataFinder;
+                MovieMetadataFinder movieFinder = finder as MovieMetadataFinder;
                 if (selection.ContainsKey(MetaDataKeys.RELEASE_DATE)) {
                     DateTime date = (DateTime)selection[MetaDataKeys.RELEASE_DATE];
                     // The release year goes along with the title and id when it is known.
                     // Otherwise 0 is passed.
-                    movieFinger.foundMovieSearch((string)selection[MetaDataKeys.TITLE], (int)selection[MetaDataKeys.METADATA_ID], date.Year);
+                    movieFinder.foundMovieSearch((string)selection[MetaDataKeys.TITLE], (int)selection[MetaDataKeys.METADATA_ID], date.Year);
 				} else {
-                    movieFinger.foundMovieSearch((string)selection[MetaDataKeys.TITLE], (int)selection[MetaDataKeys.METADATA_ID], 0);
+                    movieFinder.foundMovieSearch((string)selection[MetaDataKeys.TITLE], (int)selection[MetaDataKeys.METADATA_ID], 0);
 				}
 			}
 		}

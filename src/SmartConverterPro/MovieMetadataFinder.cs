@@ -36,8 +36,7 @@ namespace SmartConverterPro
         /// </summary>
         private bool checkConfiguration()
         {
-            MetadataConfig mcon = MetadataConfig.Configuration;
-            if (mcon.MoviesConfigured)
+            if (MetadataConfig.Configuration.MoviesConfigured)
                 return true;
 
             string url = "http://api.themoviedb.org/3/configuration?api_key=" + movieDBAPIKey;
@@ -117,7 +116,7 @@ namespace SmartConverterPro
             doRequest(url, REQUEST_RELEASES);
         }
 
-        private void findMoiveCast(int aMovieID)
+        private void findMovieCast(int aMovieID)
         {
             // Builds the URL from searchID, not from the aMovieID argument, so the argument is
             // ignored and searchID must already be set.
@@ -155,11 +154,11 @@ namespace SmartConverterPro
             string posterPath = posters[posterIndex];
             // Cache file name is "<id>-<index><extension>", for example 603-2.jpg, so each poster
             // choice of a movie is cached separately and is never downloaded twice.
-            string localPath = metaData[MetaDataKeys.METADATA_ID] + "-" + posterIndex + System.IO.Path.GetExtension(posterPath);
-            string localName = cachePath + "\\" + localPath;
-            if (System.IO.File.Exists(localName))
+            string localFileName = metaData[MetaDataKeys.METADATA_ID] + "-" + posterIndex + System.IO.Path.GetExtension(posterPath);
+            string fullLocalPath = cachePath + "\\" + localFileName;
+            if (System.IO.File.Exists(fullLocalPath))
             {//image in cache use this one
-                metaData[MetaDataKeys.LOCAL_POSTER] = localName;
+                metaData[MetaDataKeys.LOCAL_POSTER] = fullLocalPath;
                 this.callback.metadataReceived(metaData);
                 return false;
             }
@@ -168,7 +167,7 @@ namespace SmartConverterPro
             // processConfigResponse; posterPath supplies the file path of the poster.
             string source = MetadataConfig.Configuration.MovieImageURL + posterPath + "?api_key=" + movieDBAPIKey;
 
-            doDownload(source, localName);
+            doDownload(source, fullLocalPath);
 
             return true;
         }
@@ -488,10 +487,10 @@ namespace SmartConverterPro
                     metaData[MetaDataKeys.PRODUCTION_COMPANIES] = companies;
                 }
 
-                if (json.ContainsKey(MDB_PRODUCITON_COUNTRIES))
+                if (json.ContainsKey(MDB_PRODUCTION_COUNTRIES))
                 {
                     List<String> countries = new List<String>();
-                    JArray retArray = json[MDB_PRODUCITON_COUNTRIES];
+                    JArray retArray = json[MDB_PRODUCTION_COUNTRIES];
                     foreach (JObject obj in retArray)
                     {
                         countries.Add((string)obj.GetValue("name"));
@@ -558,7 +557,7 @@ namespace SmartConverterPro
                     }
                 }
 
-                findMoiveCast(searchID);
+                findMovieCast(searchID);
             }
             else
             {
@@ -643,8 +642,7 @@ namespace SmartConverterPro
                     // to 0.
                     if (defaults.ContainsKey(defaultsKey))
                     {
-                        string stget = defaults[defaultsKey];
-                        index = int.Parse(stget);
+                        index = int.Parse(defaults[defaultsKey]);
                         if (index >= paths.Count)
                         {
                             index = 0;

@@ -459,24 +459,24 @@ namespace SmartConverterPro
 				XElement root = XElement.Load(reader);
 				reader.Close();
 				response.Close();
-				var singleMovie = root.Element ("Series");
+				var singleSeries = root.Element ("Series");
 				// Missing elements come back as "" or 0, so an absent field leaves an empty value
 				// instead of throwing.
-				int seriesID = getIntValueFromElement (singleMovie, MetadataFinder.TVDB_ID);
-				string seriesName = getStringValueFromElement (singleMovie, MetadataFinder.TVDB_SERIES_NAME);
-				string overview = getStringValueFromElement (singleMovie, MetadataFinder.TVDB_OVERVIEW);
-				string imdbId = getStringValueFromElement (singleMovie, MetadataFinder.TVDB_IMDBID);
-				string postersXml = getStringValueFromElement (singleMovie, MetadataFinder.TVDB_POSTER);
-				string genres = getStringValueFromElement (singleMovie, MetadataFinder.TVDB_GENRE);
-				string castnames = getStringValueFromElement (singleMovie, MetadataFinder.TVDB_CAST);
-				string rating = getStringValueFromElement (singleMovie, MetadataFinder.TVDB_CONTENT_RATING);
+				int seriesID = getIntValueFromElement (singleSeries, MetadataFinder.TVDB_ID);
+				string seriesName = getStringValueFromElement (singleSeries, MetadataFinder.TVDB_SERIES_NAME);
+				string overview = getStringValueFromElement (singleSeries, MetadataFinder.TVDB_OVERVIEW);
+				string imdbId = getStringValueFromElement (singleSeries, MetadataFinder.TVDB_IMDBID);
+				string posterPath = getStringValueFromElement (singleSeries, MetadataFinder.TVDB_POSTER);
+				string genres = getStringValueFromElement (singleSeries, MetadataFinder.TVDB_GENRE);
+				string castnames = getStringValueFromElement (singleSeries, MetadataFinder.TVDB_CAST);
+				string rating = getStringValueFromElement (singleSeries, MetadataFinder.TVDB_CONTENT_RATING);
 
 
 				//Set all the names in RESULT DATA!!	
 				metaData [MetaDataKeys.TITLE] = seriesName;
 				metaData[MetaDataKeys.SERIES_NAME] = seriesName;
 				metaData [MetaDataKeys.SERIES_OVERVIEW] = overview;
-				metaData[MetaDataKeys.POSTER] = postersXml;
+				metaData[MetaDataKeys.POSTER] = posterPath;
 				metaData [MetaDataKeys.GENRES] = genres;
 				metaData [MetaDataKeys.CAST] = castnames;
 				metaData[MetaDataKeys.CONTENT_RATING] = rating;
