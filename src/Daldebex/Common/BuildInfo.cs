@@ -34,15 +34,13 @@ namespace Daldebex.Common
         public static string getShortVersionString()
         {
             Version v = getVersionInfo();
-            string s = v.Major + "." + v.Minor + "." + v.Build + "." + v.Revision;
-            return s;
+            return v.Major + "." + v.Minor + "." + v.Build + "." + v.Revision;
         }
 
         public static string getFullVersionString()
         {
             Version v = getVersionInfo();
-            string s = v.Major + "." + v.Minor + "." + v.Revision + " (Build " + v.Build + ")";
-            return s;
+            return v.Major + "." + v.Minor + "." + v.Revision + " (Build " + v.Build + ")";
         }
 
         public static string getBuildLabel()

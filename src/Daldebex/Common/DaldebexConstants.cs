@@ -47,7 +47,7 @@ namespace Daldebex.Common
 
         public const int DEINTERLACING_TYPE_NONE = 0;
         public const int DEINTERLACING_TYPE_FAST = 1;
-        public const int DEINTERLACING_TYPE_MOTIONDETECTIOn = 2;
+        public const int DEINTERLACING_TYPE_MOTIONDETECTION = 2;
 
         /// <summary>
         /// Length in milliseconds (10 seconds) used when demo output is cut off, only while
