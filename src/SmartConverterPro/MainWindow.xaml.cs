@@ -444,13 +444,13 @@ namespace SmartConverterPro
         }
         private void OnFileOpen()
         {
-            // Use an OPEN dialog and OpenImage to open the source image, if any.
-            OpenFileDialog OpenFileDialog = new OpenFileDialog();
-            OpenFileDialog.Multiselect = true;
-            bool? result = OpenFileDialog.ShowDialog();
+            // Use an OPEN dialog to open one or more source files, if any.
+            OpenFileDialog dialog = new OpenFileDialog();
+            dialog.Multiselect = true;
+            bool? result = dialog.ShowDialog();
             if (result == true)
             {
-                foreach(String filename in OpenFileDialog.FileNames){
+                foreach(String filename in dialog.FileNames){
                     Console.WriteLine("File Selected = " + filename);
                     openFile(filename);
                 }

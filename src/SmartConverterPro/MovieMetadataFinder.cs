@@ -257,7 +257,7 @@ namespace SmartConverterPro
                 
                 Dictionary<string, dynamic> json = JsonConvert.DeserializeObject<Dictionary<string, dynamic>>(data);
 
-                JArray retArray = (JArray)json["results"];
+                JArray retArray = json["results"];
 
                 List<Dictionary<string, dynamic>> results = new List<Dictionary<string, dynamic>>();
 
@@ -580,7 +580,7 @@ namespace SmartConverterPro
 
                 if (json.ContainsKey(MDB_CAST))
                 {
-                    JArray retArray = (JArray)json[MDB_CAST];
+                    JArray retArray = json[MDB_CAST];
                     // Each cast and crew member becomes a flat string dictionary, so numeric or
                     // null fields arrive as strings or null, not typed values.
                     List<Dictionary<string, string>> cast = retArray.ToObject<List<Dictionary<string, string>>>();
@@ -588,7 +588,7 @@ namespace SmartConverterPro
                 }
                 if (json.ContainsKey(MDB_CREW))
                 {
-                    JArray retArray = (JArray)json[MDB_CREW];
+                    JArray retArray = json[MDB_CREW];
                     List<Dictionary<string, string>> crew = retArray.ToObject<List<Dictionary<string, string>>>();
                     metaData[MetaDataKeys.CREW] = crew;
                 }
@@ -676,7 +676,7 @@ namespace SmartConverterPro
 
                 string baseURL = image["base_url"];
 
-                JArray retArray = (JArray)image["poster_sizes"];
+                JArray retArray = image["poster_sizes"];
 
                 string poster = "";
                 int maxsize = 0;
